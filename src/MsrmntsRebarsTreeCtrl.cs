@@ -1238,7 +1238,7 @@ namespace quasaNex
 
 			int SplitterPos = Convert.ToInt32(this.sccMainTree.Height * 1.8/3.0);
 
-			if (!ILVSLib.ilLIB.MainFrmIntfc.LayoutRestoredFromRegistry)
+			if (!ilLIB.MainFrmIntfc.LayoutRestoredFromRegistry)
 			{
 				sccMainTree.FixedPanel = DevExpress.XtraEditors.SplitFixedPanel.None;
 				sccMainTree.SplitterPosition = SplitterPos;

@@ -16,6 +16,7 @@ using bririzoMsrmntsBaseUI;
 using bririzoMsrmntsRebars;
 using HostServices;
 using ILVSLib;
+using ILVSLib.Notifications;
 using ILStandardLIB;
 using VectorDraw.Geometry;
 using VectorDraw.Professional.Constants;
@@ -42,7 +43,7 @@ namespace quasaNex
 		//******************************************************************************************
 		#region **************************** Measurement Properties ********************************
 		//******************************************************************************************
-		private GlobalRebarElmnt m_GlblRbr {get {return (Proj.GetProjectModule(lncModules.rbr) as ProjectModuleRebars).GlblRbr;}}
+		private GlobalRebarElmnt m_GlblRbr {get {return (Proj.GetProjectModule(lncModules.MsrmntRebars) as ProjectModuleRebars).GlblRbr;}}
 		private RebarElmnt m_GlblRbrElmnt {get {return m_GlblRbr.RbrElmnt;}}
 		#endregion
 		private RebarsMeasuringMethood m_RebarsMeasuringMethood = RebarsMeasuringMethood.rmmNone;
@@ -334,7 +335,7 @@ namespace quasaNex
 			// then.
 			if(!layer.IsMeasurementLayer()) return false;
 			m_DocCtrl.SetActiveLayer(layer);
-			MsrmntRebars msrmnt = MsrmntBase.LoadMeasurement(m_DocCtrl.OperationId, Proj, new Guid(layer.MeasurementGID()), MsrmntClassType.MEMsrmnt, vdDoc) as MsrmntRebars;
+			MsrmntRebars msrmnt = MsrmntBase.LoadMeasurement(m_DocCtrl.OperationId, Proj, new Guid(layer.MeasurementGID()), MsrmntClassType.MsrmntRebars, vdDoc) as MsrmntRebars;
 			msrmnt.MsrmntDrngOperations = this;
 			msrmnt.MSRMNTLayer = layer;
 			EditMsrmnt(msrmnt, false);
@@ -362,7 +363,7 @@ namespace quasaNex
 		}
 		//------------------------------------------------------------------------------------------
 		public override IMsrmntBase AddMeasurement(int msrmntType, Guid msrmntSpecId, Guid msrmntParentId, string msrmntDescr="") {
-			MsrmntRebars meas = MsrmntBase.AddMeasurement(m_DocCtrl.OperationId, Proj, new Guid(m_DocCtrl.SheetGID), msrmntParentId, MsrmntClassType.MEMsrmnt, "B004", null, m_DocCtrl.vdDoc, msrmntType, m_DocCtrl.vdDoc.GetLayerName(msrmntDescr)) as MsrmntRebars;
+			MsrmntRebars meas = MsrmntBase.AddMeasurement(m_DocCtrl.OperationId, Proj, new Guid(m_DocCtrl.SheetGID), msrmntParentId, MsrmntClassType.MsrmntRebars, "B004", null, m_DocCtrl.vdDoc, msrmntType, m_DocCtrl.vdDoc.GetLayerName(msrmntDescr)) as MsrmntRebars;
 			meas.MSRMNTStrcrlElmntLibId = msrmntSpecId.ToString();
 			meas.MsrmntDrngOperations = this;
 			// Linear mode keeps the measurement layer from setting measurement values when figures
@@ -381,7 +382,7 @@ namespace quasaNex
 			return reId;
 		}
 		//------------------------------------------------------------------------------------------
-		public void DrawingOperation(RebarElmnt re, RebarsMeasuringMethood rebarsMeasuringMethood, ActionsList actionsList) {
+		public void DrawingOperation(RebarElmnt re, RebarsMeasuringMethood rebarsMeasuringMethood, ActionsList actionsList = null) {
 			// The element is saved before recording starts so the new-figure action is built from
 			// its current state.
 			re.Save(true, null, true);
@@ -545,7 +546,7 @@ namespace quasaNex
 			}
 			if(!base.SelectFigure(gripEntities, fig)) return false;
 			//** send notification
-			if(!string.IsNullOrEmpty(reId) && gripEntities.Count == 1) Notifications.NotificationsManager.SendNotification(new ProjectViewNotificationMessage(ProjectViewNotificationCode.FocusInTree, Proj.ProjGID, new pncFocusNodeInfo { FocusToNodeId = new Guid(reId) }));
+			if(!string.IsNullOrEmpty(reId) && gripEntities.Count == 1) NotificationsManager.SendNotification(new ProjectViewNotificationMessage(ProjectViewNotificationCode.FocusToNode, Proj.ProjGID, new pncFocusNodeInfo { FocusToNodeId = new Guid(reId) }));
 			return true;
 		}
 		//------------------------------------------------------------------------------------------

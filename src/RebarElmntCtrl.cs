@@ -31,6 +31,7 @@ using DevExpress.XtraVerticalGrid.Events;
 using DevExpress.XtraVerticalGrid.Rows;
 using DevExpress.XtraEditors.Controls;
 using bririzoMediatorLib;
+using bririzoServices = bririzoLib.bririzoServices;
 
 
 #endregion
@@ -59,7 +60,7 @@ namespace quasaNex
     {
       // This resolves on every access through the current project's rebar module, so it reflects
       // whichever project is open at that moment.
-      get { return (m_MainFrmOps.Proj.GetProjectModule(lncModules.Rebars) as ProjectModuleRebars).GlblRbr; }
+      get { return (m_MainFrmOps.Proj.GetProjectModule(lncModules.MsrmntRebars) as ProjectModuleRebars).GlblRbr; }
     }
 
     public RebarElmnt m_GlblRbrElmnt
@@ -138,8 +139,8 @@ namespace quasaNex
 
       //Setup Bar Visibility repository item
       List<MRESelectionItem> items = new List<MRESelectionItem>();
-      items.Add(new MRESelectionItem() { Id = 1, Descr = ilStandardLIB.ilStandardLIB.RsrcMngr.rsrcGetMessage("ShowBar") });
-      items.Add(new MRESelectionItem() { Id = 2, Descr = ilStandardLIB.ilStandardLIB.RsrcMngr.rsrcGetMessage("HideBar") });
+      items.Add(new MRESelectionItem() { Id = 1, Descr = ilStandardLIB.RsrcMngr.rsrcGetMessage("ShowBar") });
+      items.Add(new MRESelectionItem() { Id = 2, Descr = ilStandardLIB.RsrcMngr.rsrcGetMessage("HideBar") });
       ri = ilLIB.CreateLookupRepositoryItem(items, "Id", "Descr", new string[] { "Descr" });
       ri.ShowHeader = false;
       ri.ShowFooter = false;
@@ -181,7 +182,7 @@ namespace quasaNex
       rbe1.AutoHeight = false;
       SerializableAppearanceObject serializableAppearanceObject = new SerializableAppearanceObject();
 
-      string tip = ilStandardLIB.ilStandardLIB.RsrcMngr.rsrcGetMessage("GetShape");
+      string tip = ilStandardLIB.RsrcMngr.rsrcGetMessage("GetShape");
       rbe1.Buttons.Clear(); 
       rbe1.Buttons.Add(new EditorButton(ButtonPredefines.Plus, "", -1, true, true, false, ImageLocation.MiddleCenter,
         null, new KeyShortcut(Keys.None), serializableAppearanceObject, tip, btnGetShape, null, true));
@@ -197,7 +198,7 @@ namespace quasaNex
       rbe1.AutoHeight = false;
       serializableAppearanceObject = new SerializableAppearanceObject();
 
-      tip = ilStandardLIB.ilStandardLIB.RsrcMngr.rsrcGetMessage("GetAllocationLength");
+      tip = ilStandardLIB.RsrcMngr.rsrcGetMessage("GetAllocationLength");
       rbe1.Buttons.Clear(); 
       rbe1.Buttons.Add(new EditorButton(ButtonPredefines.Glyph, "", -1, true, true, false, ImageLocation.MiddleCenter,
         null, new KeyShortcut(Keys.None), serializableAppearanceObject, tip, btnGetAllocationLength, null, true));
@@ -212,7 +213,7 @@ namespace quasaNex
       rbe1.AutoHeight = false;
       serializableAppearanceObject = new SerializableAppearanceObject();
 
-      tip = ilStandardLIB.ilStandardLIB.RsrcMngr.rsrcGetMessage("MarkBars");
+      tip = ilStandardLIB.RsrcMngr.rsrcGetMessage("MarkBars");
       rbe1.Buttons.Clear();
       rbe1.Buttons.Add(new EditorButton(ButtonPredefines.Glyph, "", -1, true, true, false, ImageLocation.MiddleCenter,
         null, new KeyShortcut(Keys.None), serializableAppearanceObject, tip, btnMarkBars, null, true));
@@ -230,7 +231,7 @@ namespace quasaNex
       // so the item can only be displayed.
       if (m_MainFrmOps.RebarEnableWBSItem)
       {
-        tip = ilStandardLIB.ilStandardLIB.RsrcMngr.rsrcGetMessage(m_MainFrmOps.RebarSelectWBSMsg);
+        tip = ilStandardLIB.RsrcMngr.rsrcGetMessage(m_MainFrmOps.RebarSelectWBSMsg);
         rbe1.Buttons.Add(new EditorButton(ButtonPredefines.Glyph, "", -1, true, true, false, ImageLocation.MiddleCenter,
           null, new KeyShortcut(Keys.None), serializableAppearanceObject, tip, btnSelectWBS, null, true));
       }
@@ -242,7 +243,7 @@ namespace quasaNex
       erMREWBSId.Properties.RowEdit = rbe1;
 
       if (!string.IsNullOrEmpty(m_MainFrmOps.RebarElmntWBSCaption))
-        erMREWBSId.Properties.Caption = ilStandardLIB.ilStandardLIB.RsrcMngr.rsrcGetMessage(m_MainFrmOps.RebarElmntWBSCaption); 
+        erMREWBSId.Properties.Caption = ilStandardLIB.RsrcMngr.rsrcGetMessage(m_MainFrmOps.RebarElmntWBSCaption); 
       erMREWBSId.Properties.ReadOnly = !m_MainFrmOps.RebarEnableWBSItem;
 
 
@@ -520,7 +521,7 @@ namespace quasaNex
     }
 
     //--------------------------------------------------------------------------
-    public void Save(bool focusNode)
+    public void Save(bool focusNode = false)
     {
       pgcRebarElmnt.PostEditor();
 

@@ -4,11 +4,11 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Resources;
 
-using exnLib;
+using bririzoLib;
 using ILStandardLIB;
 using ILVSLib;
 using ILVSLib.Notifications;
-using exnMsrmntsRebars;
+using bririzoMsrmntsRebars;
 
 namespace quasaNex
 {

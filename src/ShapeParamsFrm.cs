@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Resources;
 
-using exnLib;
+using bririzoLib;
 using ILVSLib;
 
 namespace quasaNex

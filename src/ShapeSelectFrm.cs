@@ -10,8 +10,8 @@ using System.Resources;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 
-using exnLib;
-using exnLibrary;
+using bririzoLib;
+using bririzoLibrary;
 using ILVSLib;
 using HostServices;
 using VectorDraw.Professional.vdObjects;

@@ -1,0 +1,4 @@
+namespace Activatar
+{
+	public enum lncModules { MsrmntRebars, ncmMeasurements }
+}
