@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Drawing;
@@ -9,7 +10,10 @@ using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraVerticalGrid;
+using DevExpress.XtraVerticalGrid.Rows;
 using ILStandardLIB;
+using MiniExcelLibs;
 
 namespace bririzoLib
 {
@@ -126,11 +130,12 @@ namespace bririzoLib
 			}
 		}
 
-		/// <summary>True when another process holds the file open.</summary>
+		/// <summary>True when another process holds the file open or locked.</summary>
 		public static bool IsFileOpen(string file)
 		{
 			try {
-				using(new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) return false;
+				using(var fs = new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) fs.Lock(0, Math.Max(1, fs.Length));
+				return false;
 			}
 			catch(IOException) { return true; }
 			catch(UnauthorizedAccessException) { return true; }
@@ -142,6 +147,12 @@ namespace bririzoLib
 			try { Process.Start(new ProcessStartInfo(file) { UseShellExecute = true }); }
 			catch(Exception ex) { MsgBox(ex.Message); }
 		}
+
+		/// <summary>Writes the rows to an .xlsx file, the first row as header.</summary>
+		public static void SaveXlsx(string file, IEnumerable<object[]> rows)
+		{
+			MiniExcel.SaveAs(file, rows.Select(r => Enumerable.Range(0, r.Length).ToDictionary(i => i.ToString(), i => r[i])).ToList(), false, overwriteFile: true);
+		}
 		#endregion
 
 		#region UI helpers
@@ -150,10 +161,18 @@ namespace bririzoLib
 			return new RepositoryItemLookUpEdit { ValueMember = valueMember, DisplayMember = displayMember, DataSource = src, ShowHeader = columns.Length > 1, ShowFooter = false };
 		}
 
-		/// <summary>Writes the controls' captions and values to an .xlsx file.</summary>
+		/// <summary>Writes each editor row of the control's property grids, caption and shown value, to an .xlsx file.</summary>
 		public static void ExportFormControls(string file, Control ctrl, BarManager bm)
 		{
-			throw new NotSupportedException("ExportFormControls comes with the exports issue");
+			IEnumerable<Control> ctrls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(ctrls(x)));
+			IEnumerable<BaseRow> rows(IEnumerable<BaseRow> rs) => rs.SelectMany(r => new[] { r }.Concat(rows(r.ChildRows)));
+			var list = new List<object[]> { new object[] { ilStandardLIB.RsrcMngr.GetStrRsrc("Name"), ilStandardLIB.RsrcMngr.GetStrRsrc("Value") } };
+			foreach(PropertyGridControl pg in ctrls(ctrl).OfType<PropertyGridControl>())
+				foreach(BaseRow r in rows(pg.Rows)) {
+					Control ed = pg.GetRowEditor(r);
+					if(ed != null) list.Add(new object[] { r.Properties.Caption, ed is CheckBox ? (object)((CheckBox)ed).Checked : ed.Text });
+				}
+			SaveXlsx(file, list);
 		}
 
 		static string LayoutFile

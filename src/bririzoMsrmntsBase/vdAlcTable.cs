@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml;
+using bririzoLib;
+using DevExpress.XtraEditors;
+using ILStandardLIB;
 using VectorDraw.Geometry;
 using VectorDraw.Professional.vdFigures;
 using VectorDraw.Professional.vdPrimaries;
@@ -103,9 +108,14 @@ namespace bririzoMsrmntsBase
 
 	public class MsrmntsTables
 	{
-		/// <summary>Writes the table's cells to an .xlsx file.</summary>
+		/// <summary>Asks for a file (proposed: the project's name with the prefix), writes the table's cells to it and offers to open it.</summary>
 		public void ExportToXls(HostServices.IProjectDomainExt proj, vdAlcTable tbl, string fileNamePrefix, object prms) {
-			throw new NotSupportedException("ExportToXls comes with the exports issue");
+			string file = ilLIB.GetFileToSave(MsgsConsts.XLSFileFilter, Path.ChangeExtension(proj.FileName, null) + "_" + fileNamePrefix + ".xlsx");
+			if(file == "") return;
+			if(File.Exists(file) && ilLIB.IsFileOpen(file)) { ilLIB.MsgBoxRsrc("FileIsOpen"); return; }
+			ilLIB.SaveXlsx(file, tbl.Cells);
+			if(XtraMessageBox.Show(ilStandardLIB.RsrcMngr.GetStrRsrc("AskOpenXLS"), ilStandardLIB.RsrcMngr.GetStrRsrc("OpenXLS"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+				ilLIB.OpenFile(file);
 		}
 	}
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using HostServices;
+using ILStandardLIB;
+using bririzoLib;
 
 namespace bririzoMsrmntsRebars
 {
@@ -21,8 +23,14 @@ namespace bririzoMsrmntsRebars
 					Dt.S(r, "MRERebarSizeCode"), Dt.I(r, "MRETotalBarsNo"), Dt.D(r, "MRELength"), Dt.D(r, "MREWeight") }).ToList();
 		}
 
+		/// <summary>Writes GetRows to an .xlsx file under a header, each item's rows followed by its totals.</summary>
 		public void Execute(string fileName) {
-			throw new NotSupportedException("ExportWBSRebars comes with the exports issue");
+			var rows = new List<object[]> { new[] { "WBSItem", "MRECode", "MREDescr", "MRERebarSizeCode", "MRETotalBarsNo", "MRELength", "MREWeight" }.Select(k => (object)ilStandardLIB.RsrcMngr.GetStrRsrc(k)).ToArray() };
+			foreach(var g in GetRows().GroupBy(r => r[0])) {
+				rows.AddRange(g);
+				rows.Add(new object[] { g.Key, ilStandardLIB.RsrcMngr.GetStrRsrc("Total"), "", "", g.Sum(r => (int)r[4]), null, g.Sum(r => (double)r[6]) });
+			}
+			ilLIB.SaveXlsx(fileName, rows);
 		}
 	}
 }
