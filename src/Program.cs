@@ -9,7 +9,7 @@ namespace quasaNex
 {
 	static class Program
 	{
-		/// <summary>Opens the project file given as the first argument (asked for when missing) in the main window.</summary>
+		/// <summary>Opens the project file given as the first argument in the main window.</summary>
 		[STAThread]
 		static int Main(string[] args)
 		{
@@ -17,11 +17,8 @@ namespace quasaNex
 			Application.SetCompatibleTextRenderingDefault(false);
 			Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
 			Application.ThreadException += Application_ThreadException;
-			string file = args.Length > 0 ? args[0] : null;
-			if(file == null)
-				using(var dlg = new OpenFileDialog { Filter = "Project files (*.xml)|*.xml|All files (*.*)|*.*" })
-					if(dlg.ShowDialog() == DialogResult.OK) file = dlg.FileName;
-			if(file == null) return 1;
+			if(args.Length == 0) { Console.Error.WriteLine("usage: quasaNex.exe PROJECT.xml"); return 1; }
+			string file = args[0];
 			Project proj;
 			try { proj = Project.Load(Path.GetFullPath(file)); }
 			catch(Exception ex)
