@@ -52,10 +52,11 @@ namespace VectorDraw.Professional.Control
 		vdDocument m_Doc;
 		Matrix m_W2S = new Matrix(), m_S2W = new Matrix();
 		vdFigure m_DragFig; int m_DragGrip = -1; Point m_Mouse, m_Down;
+		bool m_Painting;
 
 		public vdCanvas()
 		{
-			DoubleBuffered = true; ResizeRedraw = true; BackColor = Color.White;
+			DoubleBuffered = true; BackColor = Color.White;
 			SetStyle(ControlStyles.Selectable, true);
 		}
 		public vdDocument Document
@@ -69,7 +70,13 @@ namespace VectorDraw.Professional.Control
 				ZoomExtents();
 			}
 		}
-		void Doc_Changed(object sender, EventArgs e) { Invalidate(); }
+		// Painting has no side effects: the view is fitted here, and requests made while painting are dropped.
+		void Doc_Changed(object sender, EventArgs e)
+		{
+			if (m_Painting) return;
+			if (!m_Doc.InAction && m_DragFig == null) Fit();
+			Invalidate();
+		}
 		// A command still waiting for input when the canvas goes away is cancelled.
 		protected override void Dispose(bool disposing)
 		{
@@ -105,8 +112,12 @@ namespace VectorDraw.Professional.Control
 		{
 			base.OnPaint(e);
 			if (m_Doc == null) return;
-			if (!m_Doc.InAction && m_DragFig == null) Fit();
-			var g = e.Graphics;
+			m_Painting = true;
+			try { Draw(e.Graphics); }
+			finally { m_Painting = false; }
+		}
+		void Draw(Graphics g)
+		{
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 			var r = new vdRender(g, m_W2S);
 			foreach (var f in m_Doc.ActiveLayOut.Entities)

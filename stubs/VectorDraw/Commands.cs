@@ -73,7 +73,7 @@ namespace VectorDraw.Professional.vdObjects
 			var pl = new vdPolyline { Document = m_Doc, Layer = m_Doc.ActiveLayer };
 			bool arc = false;
 			m_Doc.ActionFigure = pl;
-			bool ok = Run(u =>
+			return Run(u =>
 			{
 				var v = pl.VertexList;
 				if (u.Kind == UserInputKind.Key) arc = string.Equals(u.Key, "A", StringComparison.OrdinalIgnoreCase) || (arc && !string.Equals(u.Key, "L", StringComparison.OrdinalIgnoreCase));
@@ -83,11 +83,9 @@ namespace VectorDraw.Professional.vdObjects
 					v.Add(new Vertex(u.Point));
 					m_Doc.Redraw();
 				}
-				else if (Ends(u)) return v.Count >= 2;
+				else if (Ends(u)) { if (v.Count < 2) return false; m_Doc.ActiveLayOut.Entities.Add(pl); return true; }
 				return null;
 			});
-			if (ok) m_Doc.ActiveLayOut.Entities.Add(pl);
-			return ok;
 		}
 		// Bulge of an arc from the last vertex to p that continues the previous segment's direction (a half circle if none).
 		static double TangentBulge(Vertexes v, gPoint p)
