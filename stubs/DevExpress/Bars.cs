@@ -190,7 +190,9 @@ namespace DevExpress.XtraBars
 				BarDockControl host = b.DockStyle == BarDockStyle.Bottom ? bottom : top;
 				if (b.Strip == null)
 				{
-					b.Strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, Tag = b, Text = b.Text };
+					// Bars wrap (as with OptionsBar.MultiLine) instead of hiding items in an overflow.
+					b.Strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, Tag = b, Text = b.Text, LayoutStyle = ToolStripLayoutStyle.Flow, ShowItemToolTips = false };
+					b.Strip.SizeChanged += (s, e) => (b.Strip.Parent as BarDockControl)?.FitBars();
 					b.ItemLinks.Show(b.Strip);
 				}
 				if (b.Strip.Parent != host)
@@ -278,7 +280,7 @@ namespace DevExpress.XtraBars
 		}
 
 		internal virtual BarItemLinkCollection DropLinks => null;
-		internal virtual void OnDropDownOpening() { }
+		internal virtual bool OnDropDownOpening() { return true; }
 		internal virtual ToolStripItem NewView(bool menu) { return menu ? (ToolStripItem)new ToolStripMenuItem() : new ToolStripButton(); }
 
 		internal ToolStripItem CreateView(bool menu, BarItemLink link)
@@ -288,14 +290,26 @@ namespace DevExpress.XtraBars
 			ToolStripDropDownItem d = v as ToolStripDropDownItem;
 			if (d != null && DropLinks != null)
 			{
-				d.DropDownOpening += (s, e) => OnDropDownOpening();
+				bool open = true;
+				d.DropDownOpening += (s, e) => open = OnDropDownOpening();
+				d.DropDown.Opening += (s, e) => e.Cancel |= !open;
 				DropLinks.Show(d.DropDown);
 			}
-			if (v is ToolStripSplitButton) ((ToolStripSplitButton)v).ButtonClick += (s, e) => PerformClick(link);
-			else if (d == null || DropLinks == null) v.Click += (s, e) => PerformClick(link);
+			if (v is ToolStripSplitButton) ((ToolStripSplitButton)v).ButtonClick += (s, e) => Click(v, link);
+			else if (d == null || DropLinks == null) v.Click += (s, e) => Click(v, link);
 			Views.Add(v);
 			Sync();
 			return v;
+		}
+
+		// A mouse click in a drop-down runs once the menus are dismissed: a command running its own loop
+		// (e.g. drawing on the canvas) would otherwise leave them open, holding the mouse.
+		void Click(ToolStripItem v, BarItemLink link)
+		{
+			if (!v.IsOnDropDown || !v.Pressed) { PerformClick(link); return; }
+			EventHandler idle = null;
+			idle = (s, e) => { Application.Idle -= idle; PerformClick(link); };
+			Application.Idle += idle;
 		}
 
 		// Rebuilds the views of every link, e.g. after the item became a drop-down.
@@ -336,7 +350,7 @@ namespace DevExpress.XtraBars
 			if (DropLinks == null || menu) return base.NewView(menu);
 			return actAsDropDown ? (ToolStripItem)new ToolStripDropDownButton() : new ToolStripSplitButton();
 		}
-		internal override void OnDropDownOpening() { dropDown.RaiseBeforePopup(); }
+		internal override bool OnDropDownOpening() { return dropDown.RaiseBeforePopup(); }
 	}
 
 	// A list item: GetItemData fills its links just before its drop-down opens.
@@ -348,7 +362,7 @@ namespace DevExpress.XtraBars
 		public event EventHandler GetItemData;
 		internal override BarItemLinkCollection DropLinks => ItemLinks;
 		internal override ToolStripItem NewView(bool menu) { return menu ? (ToolStripItem)new ToolStripMenuItem() : new ToolStripDropDownButton(); }
-		internal override void OnDropDownOpening() { GetItemData?.Invoke(this, EventArgs.Empty); }
+		internal override bool OnDropDownOpening() { GetItemData?.Invoke(this, EventArgs.Empty); return true; }
 	}
 
 	public class PopupMenu : Component, ISupportInitialize

@@ -59,6 +59,8 @@ namespace DevExpress.XtraTab
 				else if (!p.PageVisible && shown) base.TabPages.Remove(p);
 				if (p.PageVisible) i++;
 			}
+			// Mono keeps the selected index, not the page: show just the page now at that index.
+			foreach (TabPage p in base.TabPages) ((Control)p).Visible = p == SelectedTab;
 		}
 	}
 }

@@ -209,10 +209,12 @@ namespace DevExpress.XtraVerticalGrid
 			Arrange();
 		}
 
-		// Places every row below the previous one; captions take two fifths of the width.
-		void Arrange()
+		// Places every row below the previous one; captions take two fifths of the width, less a scroll bar if the rows need one.
+		void Arrange() { if (Place(Width) > Height) Place(Width - SystemInformation.VerticalScrollBarWidth); }
+
+		int Place(int w)
 		{
-			int y = AutoScrollPosition.Y, w = ClientSize.Width, cap = Math.Max(60, w * 2 / 5);
+			int y = AutoScrollPosition.Y, top = y, cap = Math.Max(60, w * 2 / 5);
 			foreach (Control c in Controls)
 			{
 				Ed e = eds.FirstOrDefault(x => x.Caption == c);
@@ -230,6 +232,7 @@ namespace DevExpress.XtraVerticalGrid
 					y += h + 1;
 				}
 			}
+			return y - top;
 		}
 
 		protected override void OnResize(EventArgs e) { base.OnResize(e); if (builtSig != null) Arrange(); }
