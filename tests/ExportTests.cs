@@ -101,7 +101,7 @@ namespace quasaNex.Tests
 			{
 				held.WriteByte(7);
 				string msg = null;
-				TestApp.Press(DialogResult.Yes, "MessageBoxForm");
+				TestApp.Press(DialogResult.OK, "MessageBoxForm");
 				SaveAs(f => { msg = TestApp.All(f).OfType<Label>().First().Text; f.Close(); });
 				app.Click("bbiExportInternalData");
 				Assert.StartsWith("The file is open", msg);
