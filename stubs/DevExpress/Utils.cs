@@ -9,29 +9,19 @@ using System.Windows.Forms;
 namespace DevExpress.Utils
 {
 	public enum FormatType { None, Numeric }
-	public enum HorzAlignment { Default, Near, Center, Far }
+	public enum HorzAlignment { Center }
 	public class AppearanceOptions { public bool UseFont; }
-	public class AppearanceObject
-	{
-		public Font Font;
-		public Color BackColor, BorderColor;
-		public AppearanceOptions Options = new AppearanceOptions();
-	}
+	public class AppearanceObject { public Font Font; public Color BackColor, BorderColor; public AppearanceOptions Options = new AppearanceOptions(); }
 	public class SerializableAppearanceObject : AppearanceObject { }
-	public class KeyShortcut
+	public class KeyShortcut { public Keys Key; public KeyShortcut(Keys key) { Key = key; } }
+	// A collection with AddRange; Added sees each new item.
+	public class ItemCollection<T> : System.Collections.ObjectModel.Collection<T>
 	{
-		public Keys Key;
-		public KeyShortcut(Keys key) { Key = key; }
+		internal Action<T> Added;
+		protected override void InsertItem(int index, T item) { base.InsertItem(index, item); Added?.Invoke(item); }
+		public void AddRange(T[] items) { foreach (T i in items) Add(i); }
 	}
-
-	// One WinForms ToolTip shared by the controls given to it.
-	public class ToolTipController : Component
-	{
-		readonly ToolTip tip = new ToolTip();
-		public AppearanceObject Appearance = new AppearanceObject();
-		public void SetToolTip(Control c, string text) { tip.SetToolTip(c, text); }
-		protected override void Dispose(bool disposing) { if (disposing) tip.Dispose(); base.Dispose(disposing); }
-	}
+	public class ToolTipController : Component { public AppearanceObject Appearance = new AppearanceObject(); }
 }
 
 namespace DevExpress.Data.Extensions
@@ -44,9 +34,8 @@ namespace DevExpress.Data.Extensions
 		public static object GetValue(object row, string field)
 		{
 			DataRow dr = Row(row);
-			if (dr != null) return dr.Table.Columns.Contains(field) && dr.RowState != DataRowState.Deleted && dr.RowState != DataRowState.Detached ? dr[field] : null;
-			PropertyDescriptor pd = row == null || field == null ? null : TypeDescriptor.GetProperties(row)[field];
-			return pd?.GetValue(row);
+			if (dr != null) return dr.Table.Columns.Contains(field) && (dr.RowState & (DataRowState.Deleted | DataRowState.Detached)) == 0 ? dr[field] : null;
+			return row == null || field == null ? null : TypeDescriptor.GetProperties(row)[field]?.GetValue(row);
 		}
 
 		public static void SetValue(object row, string field, object value)
@@ -60,30 +49,17 @@ namespace DevExpress.Data.Extensions
 		// A value as type t; null for DBNull, or for empty text into a non-string.
 		public static object Convert(object value, Type t)
 		{
-			if (value == null || value is DBNull) return null;
 			Type u = Nullable.GetUnderlyingType(t) ?? t;
-			if (u.IsInstanceOfType(value)) return value;
-			if (value is string && ((string)value).Trim() == "" && u != typeof(string)) return null;
-			if (u == typeof(Color)) return Color.FromArgb(System.Convert.ToInt32(value));
-			if (value is Color) value = ((Color)value).ToArgb();
-			if (u.IsEnum) return Enum.ToObject(u, System.Convert.ToInt32(value));
-			if (value is string) return TypeDescriptor.GetConverter(u).ConvertFromString((string)value);
+			if (value == null || value is DBNull || u.IsInstanceOfType(value)) return value as DBNull == null ? value : null;
+			if (value is string) return ((string)value).Trim() == "" ? null : TypeDescriptor.GetConverter(u).ConvertFromString((string)value);
 			return System.Convert.ChangeType(value, u);
 		}
 
-		// The rows of a DataTable (its default view), DataView or IList.
-		public static IList Rows(object source)
-		{
-			if (source is DataTable) return ((DataTable)source).DefaultView;
-			return source as IList ?? new object[0];
-		}
+		public static IList Rows(object source) { return source is DataTable ? ((DataTable)source).DefaultView : source as IList ?? new object[0]; }
 
-		// Keys are equal by Equals or by their text.
 		public static bool SameKey(object a, object b)
 		{
-			if (a is DBNull) a = null;
-			if (b is DBNull) b = null;
-			if (a == null || b == null) return a == b;
+			if (a == null || a is DBNull || b == null || b is DBNull) return (a ?? DBNull.Value) == (b ?? DBNull.Value);
 			return a.Equals(b) || string.Equals(a.ToString(), b.ToString(), StringComparison.OrdinalIgnoreCase);
 		}
 	}

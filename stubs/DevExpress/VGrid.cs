@@ -1,12 +1,9 @@
-// Stand-in for DevExpress XtraVerticalGrid (property grid with category and editor rows bound to an object) over plain WinForms controls.
+// Stand-in for DevExpress XtraVerticalGrid (property grid of category and editor rows bound to an object) over WinForms controls.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Text;
 using System.Windows.Forms;
 using DevExpress.Data.Extensions;
 using DevExpress.Utils;
@@ -18,89 +15,52 @@ using DevExpress.XtraVerticalGrid.Rows;
 namespace DevExpress.XtraVerticalGrid.Rows
 {
 	public class FormatInfo { public FormatType FormatType; }
-	public class RowProperties
-	{
-		public string Caption, FieldName;
-		public bool ReadOnly;
-		public RepositoryItem RowEdit;
-		public FormatInfo Format = new FormatInfo();
-	}
+	public class RowProperties { public string Caption, FieldName; public bool ReadOnly; public RepositoryItem RowEdit; public FormatInfo Format = new FormatInfo(); }
 
-	public class RowCollection : Collection<BaseRow>
-	{
-		public void AddRange(BaseRow[] rows) { foreach (BaseRow r in rows) Add(r); }
-		// The row of that name, also among child rows.
-		public BaseRow this[string name] => this.Select(r => r.Name == name ? r : r.ChildRows[name]).FirstOrDefault(r => r != null);
-	}
+	public class RowCollection : ItemCollection<BaseRow> { public BaseRow this[string name] => this.Select(r => r.Name == name ? r : r.ChildRows[name]).FirstOrDefault(r => r != null); }
 
-	public class BaseRow
-	{
-		public string Name;
-		public int Height;
-		public bool Visible = true;
-		public RowProperties Properties = new RowProperties();
-		public RowCollection ChildRows = new RowCollection();
-	}
+	public class BaseRow { public string Name; public int Height; public RowProperties Properties = new RowProperties(); public RowCollection ChildRows = new RowCollection(); }
 	public class CategoryRow : BaseRow { }
 	public class EditorRow : BaseRow { }
 	public class OptionsRow { public bool AllowFocus = true; }
-	// AllowFocus false: shown, not edited.
 	public class PGridEditorRow : EditorRow { public OptionsRow OptionsRow = new OptionsRow(); }
 }
 
 namespace DevExpress.XtraVerticalGrid.Events
 {
 	public delegate void CellValueChangedEventHandler(object sender, CellValueChangedEventArgs e);
-	public class CellValueChangedEventArgs : EventArgs
-	{
-		public BaseRow Row;
-		public object Value;
-	}
+	public class CellValueChangedEventArgs : EventArgs { public BaseRow Row; public object Value; }
 }
 
 namespace DevExpress.XtraVerticalGrid
 {
-	public enum PropertySort { NoSort, Alphabetical, Categorized }
-	public enum ShowButtonModeEnum { Default, ShowAlways, ShowForFocusedRow, ShowForAll }
+	public enum PropertySort { NoSort }
+	public enum ShowButtonModeEnum { ShowForAll }
 	public class LookAndFeel { public Color SkinMaskColor; }
 	public class OptionsBehavior
 	{
 		bool editable = true;
 		internal Action Changed;
-		public PropertySort PropertySort { get; set; }
-		public bool Editable { get { return editable; } set { editable = value; Changed?.Invoke(); } }
+		public PropertySort PropertySort;
+		public bool Editable { get { return editable; } set { editable = value; Changed(); } }
 	}
 
-	// Rows laid out top-down: category headers, and caption + editor bound to a property of SelectedObject.
 	public class PropertyGridControl : Panel, ISupportInitialize
 	{
-		class Ed
-		{
-			public BaseRow Row;
-			public Control Caption, Editor;
-			public Func<object> Get;
-			public Action<object> Set;
-			public bool Dirty;
-		}
-		class LookItem
-		{
-			public object Value;
-			public string Text;
-			public override string ToString() => Text;
-		}
+		class Ed { public BaseRow Row; public Label Caption; public Control Editor; public Func<object> Get; public Action<object> Set; public bool Dirty; }
 
 		object selected;
 		bool loading;
 		string builtSig;
-		readonly List<Ed> eds = new List<Ed>();
+		List<Ed> rows = new List<Ed>();
 
 		public PropertyGridControl() { AutoScroll = true; BackColor = SystemColors.Window; OptionsBehavior.Changed = ApplyReadOnly; }
 
-		public OptionsBehavior OptionsBehavior { get; } = new OptionsBehavior();
-		public RowCollection Rows { get; } = new RowCollection();
-		public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
-		public LookAndFeel LookAndFeel { get; } = new LookAndFeel();
-		public ShowButtonModeEnum ShowButtonMode { get; set; }
+		public readonly OptionsBehavior OptionsBehavior = new OptionsBehavior();
+		public readonly RowCollection Rows = new RowCollection();
+		public readonly ItemCollection<RepositoryItem> RepositoryItems = new ItemCollection<RepositoryItem>();
+		public readonly LookAndFeel LookAndFeel = new LookAndFeel();
+		public ShowButtonModeEnum ShowButtonMode;
 		public event CellValueChangedEventHandler CellValueChanged;
 		internal event Action<BaseRow> RowFocused;
 
@@ -109,128 +69,92 @@ namespace DevExpress.XtraVerticalGrid
 		public void BeginInit() { }
 		public void EndInit() { UpdateData(); }
 
-		// Re-reads the values of SelectedObject into the editors.
+		IEnumerable<Ed> Eds => rows.Where(e => e.Editor != null);
+
 		public void UpdateData()
 		{
 			if (Sig() != builtSig) Build();
 			ApplyReadOnly();
 			loading = true;
-			foreach (Ed e in eds)
-			{
-				e.Set(DataHelper.GetValue(selected, e.Row.Properties.FieldName));
-				e.Dirty = false;
-			}
+			foreach (Ed e in Eds) { e.Set(DataHelper.GetValue(selected, e.Row.Properties.FieldName)); e.Dirty = false; }
 			loading = false;
 		}
 
 		public override void Refresh() { UpdateData(); base.Refresh(); }
 
-		// Writes every changed editor into SelectedObject, raises CellValueChanged for each, then re-reads all values.
+		// Writes the changed editors into SelectedObject, raising CellValueChanged.
 		public void PostEditor()
 		{
 			if (selected == null) return;
-			foreach (Ed e in eds.Where(x => x.Dirty).ToList())
+			foreach (Ed e in Eds.Where(x => x.Dirty).ToList())
 			{
 				e.Dirty = false;
 				if (ReadOnly(e.Row)) continue;
 				object v = e.Get();
 				try { DataHelper.SetValue(selected, e.Row.Properties.FieldName, v); }
-				catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException || ex.InnerException is FormatException) { continue; }
+				catch (Exception) { continue; } // an invalid value is not posted
 				CellValueChanged?.Invoke(this, new CellValueChangedEventArgs { Row = e.Row, Value = v });
 			}
 			UpdateData();
 		}
 
-		// Closes the editing: posts the pending values.
 		public void CloseEditor() { PostEditor(); }
 
-		// The editor control of a row (null for categories and unknown rows).
-		public Control GetRowEditor(BaseRow row)
-		{
-			if (Sig() != builtSig) UpdateData();
-			return eds.FirstOrDefault(e => e.Row == row)?.Editor;
-		}
+		public Control GetRowEditor(BaseRow row) { if (Sig() != builtSig) UpdateData(); return rows.FirstOrDefault(e => e.Row == row)?.Editor; }
 
-		internal string RowDescription(BaseRow row)
-		{
-			PropertyDescriptor pd = selected == null || row?.Properties.FieldName == null ? null : TypeDescriptor.GetProperties(selected)[row.Properties.FieldName];
-			return row == null ? "" : row.Properties.Caption + (string.IsNullOrEmpty(pd?.Description) ? "" : ": " + pd.Description);
-		}
+		PropertyDescriptor Prop(BaseRow r) { return selected == null ? null : TypeDescriptor.GetProperties(selected)[r.Properties.FieldName ?? ""]; }
 
-		IEnumerable<BaseRow> Walk(RowCollection rows) { return rows.Where(r => r.Visible).SelectMany(r => new[] { r }.Concat(Walk(r.ChildRows))); }
+		internal string RowDescription(BaseRow row) { string d = Prop(row)?.Description; return row.Properties.Caption + (string.IsNullOrEmpty(d) ? "" : ": " + d); }
 
-		string Sig()
-		{
-			StringBuilder sb = new StringBuilder();
-			foreach (BaseRow r in Walk(Rows)) sb.Append(r.Name).Append(r.Properties.Caption).Append(RuntimeHelpers.GetHashCode(r.Properties.RowEdit)).Append('|');
-			return sb.ToString();
-		}
+		IEnumerable<BaseRow> Walk(RowCollection rs) { return rs.SelectMany(r => new[] { r }.Concat(Walk(r.ChildRows))); }
 
-		bool ReadOnly(BaseRow r)
-		{
-			PropertyDescriptor pd = selected == null ? null : TypeDescriptor.GetProperties(selected)[r.Properties.FieldName ?? ""];
-			return !OptionsBehavior.Editable || r.Properties.ReadOnly || (r as PGridEditorRow)?.OptionsRow.AllowFocus == false || pd == null || pd.IsReadOnly;
-		}
+		string Sig() { return string.Join("|", Walk(Rows).Select(r => r.Name + r.Properties.Caption + r.Properties.RowEdit?.GetHashCode())); }
+
+		// Locked: not edited at all; a read-only property still lets ButtonEdit buttons work.
+		bool Locked(BaseRow r) { return !OptionsBehavior.Editable || r.Properties.ReadOnly || (r as PGridEditorRow)?.OptionsRow.AllowFocus == false; }
+		bool ReadOnly(BaseRow r) { return Locked(r) || Prop(r)?.IsReadOnly != false; }
 
 		void ApplyReadOnly()
 		{
-			foreach (Ed e in eds)
-			{
-				bool ro = ReadOnly(e.Row);
-				if (e.Editor is TextBox) ((TextBox)e.Editor).ReadOnly = ro;
-				else if (e.Editor is ButtonEdit) ((ButtonEdit)e.Editor).ReadOnly = ro;
-				else e.Editor.Enabled = !ro;
-			}
+			foreach (Ed e in Eds)
+				if (e.Editor is TextBox) ((TextBox)e.Editor).ReadOnly = ReadOnly(e.Row);
+				else e.Editor.Enabled = !(e.Editor is ButtonEdit ? Locked(e.Row) : ReadOnly(e.Row));
 		}
 
 		void Build()
 		{
 			SuspendLayout();
 			foreach (Control c in Controls.Cast<Control>().ToList()) c.Dispose();
-			eds.Clear();
-			foreach (BaseRow r in Walk(Rows))
+			rows = Walk(Rows).Select(r => r is CategoryRow ? new Ed { Row = r } : NewEditor(r)).ToList();
+			foreach (Ed e in rows)
 			{
-				Ed e = r is CategoryRow ? new Ed { Row = r } : NewEditor(r);
-				e.Row = r;
+				BaseRow r = e.Row;
 				e.Caption = new Label { Text = r.Properties.Caption, TextAlign = ContentAlignment.MiddleLeft, AutoEllipsis = true };
-				if (r is CategoryRow) { e.Caption.BackColor = SystemColors.Control; e.Caption.Font = new Font(Font, FontStyle.Bold); }
 				Controls.Add(e.Caption);
-				if (e.Editor != null)
-				{
-					Controls.Add(e.Editor);
-					e.Editor.Enter += (s, a) => RowFocused?.Invoke(r);
-					e.Caption.Click += (s, a) => e.Editor.Focus();
-				}
-				eds.Add(e);
+				if (e.Editor == null) { e.Caption.BackColor = SystemColors.Control; e.Caption.Font = new Font(Font, FontStyle.Bold); continue; }
+				Controls.Add(e.Editor);
+				e.Editor.TextChanged += (s, a) => e.Dirty |= !loading;
+				e.Editor.Enter += (s, a) => RowFocused?.Invoke(r);
+				e.Caption.Click += (s, a) => e.Editor.Focus();
 			}
-			eds.RemoveAll(e => e.Editor == null);
 			builtSig = Sig();
 			ResumeLayout(false);
 			Arrange();
 		}
 
-		// Places every row below the previous one; captions take two fifths of the width, less a scroll bar if the rows need one.
+		// Rows top-down, captions two fifths wide; room for a scroll bar if the rows need one.
 		void Arrange() { if (Place(Width) > Height) Place(Width - SystemInformation.VerticalScrollBarWidth); }
 
 		int Place(int w)
 		{
 			int y = AutoScrollPosition.Y, top = y, cap = Math.Max(60, w * 2 / 5);
-			foreach (Control c in Controls)
+			foreach (Ed e in rows)
 			{
-				Ed e = eds.FirstOrDefault(x => x.Caption == c);
-				if (c is Label && e == null)
-				{
-					c.SetBounds(0, y, w, 20);
-					y += 21;
-				}
-				else if (e != null)
-				{
-					int h = Math.Max(e.Row.Height, e.Editor.PreferredSize.Height > 0 && !(e.Editor is NumericUpDown) ? Math.Min(e.Editor.PreferredSize.Height, 24) : 22);
-					h = Math.Max(h, 22);
-					c.SetBounds(8, y, cap - 8, h);
-					e.Editor.SetBounds(cap, y, Math.Max(20, w - cap), h);
-					y += h + 1;
-				}
+				bool cat = e.Editor == null;
+				int h = cat ? 20 : Math.Max(22, e.Row.Height), x = cat ? 0 : 8;
+				e.Caption.SetBounds(x, y, (cat ? w : cap) - x, h);
+				e.Editor?.SetBounds(cap, y, Math.Max(20, w - cap), h);
+				y += h + 1;
 			}
 			return y - top;
 		}
@@ -239,105 +163,74 @@ namespace DevExpress.XtraVerticalGrid
 
 		Ed NewEditor(BaseRow row)
 		{
-			Ed e = new Ed { Row = row };
+			var e = new Ed { Row = row };
 			RepositoryItem ri = row.Properties.RowEdit;
-			Action changed = () => { if (!loading) e.Dirty = true; };
 			if (ri is RepositoryItemLookUpEdit)
 			{
-				RepositoryItemLookUpEdit lu = (RepositoryItemLookUpEdit)ri;
-				ComboBox cb = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+				var lu = (RepositoryItemLookUpEdit)ri;
+				var cb = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+				List<object> vals = new List<object>();
 				object filled = null;
 				e.Set = v =>
 				{
-					System.Collections.IList rows = DataHelper.Rows(lu.DataSource);
-					if (filled != lu.DataSource || cb.Items.Count != rows.Count)
+					System.Collections.IList rs = DataHelper.Rows(lu.DataSource);
+					if (filled != lu.DataSource || vals.Count != rs.Count)
 					{
 						filled = lu.DataSource;
 						cb.Items.Clear();
-						foreach (object r in rows) cb.Items.Add(new LookItem { Value = DataHelper.GetValue(r, lu.ValueMember), Text = Convert.ToString(DataHelper.GetValue(r, lu.DisplayMember)) });
+						vals.Clear();
+						foreach (object r in rs)
+						{
+							vals.Add(DataHelper.GetValue(r, lu.ValueMember));
+							cb.Items.Add(Convert.ToString(DataHelper.GetValue(r, lu.DisplayMember)));
+						}
 					}
-					int i = cb.Items.Cast<LookItem>().ToList().FindIndex(x => DataHelper.SameKey(x.Value, v));
+					int i = vals.FindIndex(x => DataHelper.SameKey(x, v));
 					if (cb.SelectedIndex != i) cb.SelectedIndex = i;
 				};
-				e.Get = () => (cb.SelectedItem as LookItem)?.Value;
-				cb.SelectedIndexChanged += (s, a) => { if (loading) return; e.Dirty = true; lu.RaiseEditValueChanged(cb); };
+				e.Get = () => cb.SelectedIndex < 0 ? null : vals[cb.SelectedIndex];
+				cb.SelectedIndexChanged += (s, a) => { if (!loading) { e.Dirty = true; lu.RaiseEditValueChanged(cb); } };
 				e.Editor = cb;
 			}
 			else if (ri is RepositoryItemSpinEdit)
 			{
-				RepositoryItemSpinEdit sp = (RepositoryItemSpinEdit)ri;
-				bool range = sp.MinValue != 0 || sp.MaxValue != 0;
-				NumericUpDown n = new NumericUpDown { Minimum = range ? sp.MinValue : -1000000000, Maximum = range ? sp.MaxValue : 1000000000, DecimalPlaces = sp.IsFloatValue ? 2 : 0 };
-				e.Set = v => n.Value = Math.Max(n.Minimum, Math.Min(n.Maximum, v == null || v is DBNull ? 0 : Convert.ToDecimal(v)));
+				var sp = (RepositoryItemSpinEdit)ri;
+				var n = new NumericUpDown { Minimum = sp.MinValue, Maximum = sp.MaxValue, DecimalPlaces = sp.IsFloatValue ? 2 : 0 };
+				e.Set = v => n.Value = Math.Max(n.Minimum, Math.Min(n.Maximum, Convert.ToDecimal(v)));
 				e.Get = () => sp.IsFloatValue ? (object)n.Value : (int)n.Value;
-				n.ValueChanged += (s, a) => changed();
+				n.ValueChanged += (s, a) => e.Dirty |= !loading;
 				e.Editor = n;
 			}
 			else if (ri is RepositoryItemColorEdit)
 			{
-				RepositoryItemColorEdit ce = (RepositoryItemColorEdit)ri;
-				Color cur = Color.Empty;
-				Button b = new Button { FlatStyle = FlatStyle.Flat, Text = "" };
-				e.Set = v => { cur = RepositoryItemColorEdit.ToColor(v); b.BackColor = cur.IsEmpty ? SystemColors.Control : Color.FromArgb(255, cur); };
-				e.Get = () => ce.FromColor(cur);
-				b.Click += (s, a) =>
-				{
-					using (ColorDialog d = new ColorDialog { Color = cur })
-						if (d.ShowDialog(FindForm()) == DialogResult.OK) { e.Set(d.Color); e.Dirty = true; }
-				};
+				var b = new Label { BorderStyle = BorderStyle.FixedSingle };
+				e.Set = v => b.BackColor = RepositoryItemColorEdit.ToColor(v);
+				e.Get = () => ((RepositoryItemColorEdit)ri).FromColor(b.BackColor);
 				e.Editor = b;
-			}
-			else if (ri is RepositoryItemCheckEdit)
-			{
-				RepositoryItemCheckEdit ck = (RepositoryItemCheckEdit)ri;
-				CheckBox c = new CheckBox();
-				e.Set = v => c.Checked = ck.IsChecked(v);
-				e.Get = () => c.Checked ? ck.ValueChecked : ck.ValueUnchecked;
-				c.CheckedChanged += (s, a) => { if (loading) return; e.Dirty = true; ck.RaiseCheckedChanged(c.Checked); };
-				e.Editor = c;
 			}
 			else if (ri is RepositoryItemButtonEdit)
 			{
-				ButtonEdit be = new ButtonEdit((RepositoryItemButtonEdit)ri);
+				var be = new ButtonEdit((RepositoryItemButtonEdit)ri);
 				e.Set = v => be.EditValue = v;
 				e.Get = () => be.EditValue;
-				be.TextChanged += (s, a) => changed();
 				e.Editor = be;
 			}
 			else
 			{
-				TextBox t = new TextBox();
+				var t = new TextBox();
 				e.Set = v => t.Text = row.Properties.Format.FormatType == FormatType.Numeric && v is IConvertible && !(v is string) ? Convert.ToDouble(v).ToString("#,0.##") : Convert.ToString(v);
 				e.Get = () => t.Text;
-				t.TextChanged += (s, a) => changed();
 				e.Editor = t;
 			}
 			return e;
 		}
 	}
 
-	// Shows the caption and description of the focused row of its PropertyGrid.
 	public class PropertyDescriptionControl : Label
 	{
-		PropertyGridControl grid;
 		public class PanelAppearance { public AppearanceObject Panel = new AppearanceObject(); }
-		public PanelAppearance Appearance { get; } = new PanelAppearance();
-		public bool AutoHeight { get; set; }
-		public PropertyGridControl PropertyGrid
-		{
-			get { return grid; }
-			set
-			{
-				if (grid != null) grid.RowFocused -= Show;
-				grid = value;
-				if (grid != null) grid.RowFocused += Show;
-			}
-		}
-		void Show(BaseRow row) { Text = grid.RowDescription(row); }
-		protected override void OnPaint(PaintEventArgs e)
-		{
-			if (!Appearance.Panel.BackColor.IsEmpty) BackColor = Color.FromArgb(255, Appearance.Panel.BackColor);
-			base.OnPaint(e);
-		}
+		public readonly PanelAppearance Appearance = new PanelAppearance();
+		public bool AutoHeight;
+		public PropertyGridControl PropertyGrid { set { value.RowFocused += r => Text = value.RowDescription(r); } }
 	}
 }
