@@ -121,6 +121,7 @@ namespace quasaNex
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
 			if(IsDrawing) { ilLIB.MsgBoxRsrc("TerminateMeasurementCommandBeforeExecutingCommand"); e.Cancel = true; return; }
+			ilLIB.MainForm = null;	// closing: the panels' tool windows are not shown again
 			base.OnFormClosing(e);
 			if(e.Cancel) return;
 			m_Module.CloseDocument();

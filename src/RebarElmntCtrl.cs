@@ -403,7 +403,7 @@ namespace quasaNex
       // shown in the current document; otherwise every size stays in the list. Drawing units type
       // 2 maps to size unit type 1, and any other units type maps to 2.
       if (m_Doc != null && m_MsrmntsRebarsTreeCtrl.CurDocCtrl != null &&
-        m_GlblRbrElmnt.Msrmnt.MSRMNTDRNGGID == new Guid(m_MsrmntsRebarsTreeCtrl.CurDocCtrl.SheetGID))
+        m_GlblRbrElmnt.Msrmnt.MSRMNTSHTGID == new Guid(m_MsrmntsRebarsTreeCtrl.CurDocCtrl.SheetGID))
       rbrSizes.RowFilter = string.Format("RSUnitType = {0}", m_Doc.DrawingPropsOfSheet(m_DrngFuncsRebars.Proj).UnitsType == 2 ? 1 : 2);
       // Sorting by weight puts the sizes in ascending weight order in the drop-down, whatever the
       // order of the source table.

@@ -74,7 +74,7 @@ namespace ILVSLib
 		{
 			OperationId = operationId;
 			StartPosition = FormStartPosition.CenterParent;
-			Font = SystemFonts.MessageBoxFont;
+			ControlBox = (CreateParams.ClassStyle & 0x200) == 0;	// CS_NOCLOSE: no close box (Mono shows one otherwise)
 		}
 		public Guid OperationId { get; private set; }
 		/// <summary>Captions the bar items and focuses the first control to edit.</summary>

@@ -216,14 +216,13 @@ namespace ILVSLib
 		/// The block of a library marking figure (created on first use, one unit across) with the insert scale for
 		/// size (metres; 0.1 when not given) in the drawing's unit; null for an unknown figure.
 		/// </summary>
-		public static vdBlock GetBlock4Mark(this vdDocument doc, IProjectDomainExt proj, string markingFig, double size, ref double scale, ref double angle, string suffix = "")
+		public static vdBlock GetBlock4Mark(this vdDocument doc, IProjectDomainExt proj, string markingFig, double size, ref double xScale, ref double yScale, string suffix = "")
 		{
 			if(string.IsNullOrEmpty(markingFig)) return null;
 			DataRow r = BririzoAppServices.Lib.MarkingFigures.AsEnumerable().FirstOrDefault(x => string.Equals(x["MFName"].ToString(), markingFig, StringComparison.OrdinalIgnoreCase));
 			if(r == null) return null;
 			string kind = r["MFKind"].ToString();
-			scale = (size > 0 ? size : 0.1) * UnitsLIB.UnitToUnitCoef(BririzoAppServices.Lib.UnitAliases, "m", doc.DrngUnit(proj));
-			angle = 0d;
+			xScale = yScale = (size > 0 ? size : 0.1) * UnitsLIB.UnitToUnitCoef(BririzoAppServices.Lib.UnitAliases, "m", doc.DrngUnit(proj));
 			string name = "_MARK_" + r["MFName"] + suffix;
 			vdBlock blk = doc.Blocks.FindName(name);
 			if(blk != null) return blk;

@@ -242,7 +242,7 @@ namespace bririzoMsrmntsBaseUI
 				m_LastDocCtrl = CurDocCtrl;
 				DrawingSelectedPageChanged();
 			}
-			else SetButtons();
+			else { tlMain.Invalidate(); SetButtons(); }
 			return true;
 		}
 		#endregion

@@ -42,7 +42,13 @@ namespace bririzoMsrmntsBaseUI
 		public bool Recording { get; private set; }
 		public abstract bool InMeasurement { get; }
 		public void StartRecording(bool setButtons) { Recording = true; if(setButtons) m_DocCtrl.SetButtons(); }
-		public void StopRecording(bool setButtons) { Recording = false; if(setButtons) m_DocCtrl.SetButtons(); }
+		/// <summary>Ends a command; the views show the sheet's data it may have changed.</summary>
+		public void StopRecording(bool setButtons)
+		{
+			Recording = false;
+			if(setButtons) m_DocCtrl.SetButtons();
+			NotificationsManager.SendNotification(new SheetNotificationMessage(DrawingNotificationCode.SheetDataModified, Proj.ProjGID, new SheetSpecNtfMsg { SheetDoc = vdDoc }));
+		}
 
 		public bool CalcEnabled { get { return m_CalcDisabled == 0; } }
 		public void DisableCalc() { m_CalcDisabled++; }

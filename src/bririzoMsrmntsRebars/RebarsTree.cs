@@ -134,6 +134,7 @@ namespace bririzoMsrmntsRebars
 				if(pp == null || pp.NodeType != 3) { SumValue(p); break; }
 				p = pp;
 			}
+			ILVSLib.Notify.SetButtons(m_Proj.ProjGID);	// the views show the node's new values
 		}
 
 		/// <summary>Swaps the node's position with its previous (up) or next sibling and saves the project.</summary>

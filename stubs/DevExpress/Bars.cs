@@ -217,6 +217,8 @@ namespace DevExpress.XtraBars
 			if (Dock == DockStyle.Top || Dock == DockStyle.Bottom)
 				Height = Controls.Cast<Control>().Where(c => ((Bar)c.Tag).Visible).Sum(c => c.Height);
 		}
+		// Mono may hand back a stale size from an earlier move: the bars keep the height they need.
+		protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); FitBars(); }
 	}
 
 	public class OptionsBar { public bool AllowQuickCustomization, DisableCustomization, DrawBorder, DrawDragBorder, MultiLine, RotateWhenVertical, UseWholeRow; }

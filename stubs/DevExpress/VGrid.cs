@@ -94,7 +94,10 @@ namespace DevExpress.XtraVerticalGrid
 		string builtSig;
 		readonly List<Ed> eds = new List<Ed>();
 
-		public PropertyGridControl() { AutoScroll = true; BackColor = SystemColors.Window; OptionsBehavior.Changed = ApplyReadOnly; }
+		public PropertyGridControl() { AutoScroll = true; BackColor = SystemColors.Window; OptionsBehavior.Changed = ApplyReadOnly; Application.Idle += ShowValues; }
+		// The cells show the object's current values (as the grid draws them), unless an edit is pending.
+		void ShowValues(object sender, EventArgs e) { if (Visible && selected != null && !eds.Any(x => x.Dirty)) UpdateData(); }
+		protected override void Dispose(bool disposing) { Application.Idle -= ShowValues; base.Dispose(disposing); }
 
 		public OptionsBehavior OptionsBehavior { get; } = new OptionsBehavior();
 		public RowCollection Rows { get; } = new RowCollection();

@@ -69,7 +69,7 @@ namespace VectorDraw.Professional.vdFigures
 	{
 		public Vertexes VertexList { get; set; } = new Vertexes();
 		public VdConstPlineFlag Flag { get; set; }
-		bool Closed { get { return Flag == VdConstPlineFlag.PlFlagCLOSE && VertexList.Count > 2; } }
+		bool Closed { get { return Flag == VdConstPlineFlag.PlFlagCLOSE && VertexList.Count > 1; } }
 		public int SegmentCount { get { return Closed ? VertexList.Count : Math.Max(0, VertexList.Count - 1); } }
 		// Segment i runs from vertex i to vertex i+1 (the last one back to vertex 0 when closed).
 		public void GetSegment(int i, out Vertex a, out gPoint b) { a = VertexList[i]; b = VertexList[(i + 1) % VertexList.Count]; }
