@@ -132,7 +132,7 @@ namespace bririzoMsrmntsBase
 			var g = GlobalRebarElmnt.Of(Proj);
 			if(g != null) g.Reload(Proj, Doc);
 			Proj.Save();
-			RbrNotify.ProjReloaded(Proj);
+			RbrNotify.DataModified(Proj, Doc);
 			return a.UndoInfo;
 		}
 	}

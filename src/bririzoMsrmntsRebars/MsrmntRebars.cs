@@ -55,6 +55,11 @@ namespace bririzoMsrmntsRebars
 		public static void ProjReloaded(IProjectDomainExt proj) {
 			NotificationsManager.SendNotification(new ProjectViewNotificationMessage(ProjectViewNotificationCode.ProjReloaded, proj.ProjGID, new pncRefreshViewsInfo { IsRebars = true }));
 		}
+		/// <summary>A bar changed in the drawing: the tree is rebuilt, then the focused node's page shows the new data.</summary>
+		public static void DataModified(IProjectDomainExt proj, vdDocument doc) {
+			ProjReloaded(proj);
+			NotificationsManager.SendNotification(new SheetNotificationMessage(DrawingNotificationCode.SheetDataModified, proj.ProjGID, new bririzoLib.SheetSpecNtfMsg { SheetDoc = doc }));
+		}
 		public static void SaveDoc(IProjectDomainExt proj, vdDocument doc, Guid sheetId) {
 			if(doc != null && sheetId != Guid.Empty) proj.SetSheetDoc(sheetId, doc.SaveToString());
 		}

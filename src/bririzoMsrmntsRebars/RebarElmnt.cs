@@ -98,6 +98,7 @@ namespace bririzoMsrmntsRebars
 			if(t == (int)RBRFigType.AllocationLength && fig is vdCurve) re.MREAllctnLen = Math.Round(((vdCurve)fig).Length() * re.UnitToM, 3);
 			re.SetModified(true);
 			re.Save(notify, action, true);
+			if(notify) RbrNotify.DataModified(proj, fig.Document);
 		}
 	}
 
@@ -288,6 +289,7 @@ namespace bririzoMsrmntsRebars
 			if(figType == (int)RBRFigType.Rebar) { MRELibShapeId = Guid.Empty; MREShapeParams = ""; }
 			m_Modified = true;
 			Save(true, act, true);
+			RbrNotify.DataModified(Proj, Doc);
 		}
 
 		/// <summary>Writes the row, saves the sheet document and the project, registers the action, refreshes the tree node.</summary>
