@@ -52,7 +52,7 @@ namespace bririzoMsrmntsBaseUI
 			int id = 90000;
 			foreach(string name in new[] { "bbiAddStrctrlElmnt", "bbiSubStrcrlElmnt", "bbiAssignMeasurementToItems" })
 			{
-				var item = new BarButtonItem { Id = ++id, Name = name, Caption = ilUIUtils.CaptionOf(name), Category = bmMain.Categories[name == "bbiAddStrctrlElmnt" ? "Edit" : name == "bbiSubStrcrlElmnt" ? "FocusedNodeIsMeasurement" : "SheetIsOpen"] };
+				var item = new BarButtonItem { Id = ++id, Name = name, Caption = ilUIUtils.CaptionOf(name), Category = bmMain.Categories[name == "bbiAddStrctrlElmnt" ? "SheetIsOpen" : name == "bbiSubStrcrlElmnt" ? "FocusedNodeIsMeasurement" : "FocusedNodeIsSheet"] };
 				bmMain.Items.Add(item);
 				bar1.AddItem(item);
 			}

@@ -252,12 +252,12 @@ namespace bririzoMsrmntsBaseUI
 			}
 			if(!visible) foreach(vdFigure f in vdDoc.GripSelection.Where(f => f.Layer == layer).ToList()) f.ShowGrips = false;
 		}
-		/// <summary>Shows or hides the measurement's layer; false when the sheet has no such layer.</summary>
+		/// <summary>Shows or hides the measurement's layer, telling the tree; false when the sheet has no such layer.</summary>
 		public bool SetLayerVisibility(string msrmntGId, bool visible)
 		{
 			vdLayer layer = vdDocumentExt.GetLayerOnXProp(vdDoc, "MSRMNTGID", msrmntGId);
 			if(layer == null) return false;
-			SetLayerVisible(layer, visible, false);
+			SetLayerVisible(layer, visible, true);
 			SaveDoc();
 			DocDraw(false);
 			return true;
@@ -276,10 +276,32 @@ namespace bririzoMsrmntsBaseUI
 			SetButtons();
 			return true;
 		}
-		/// <summary>Copying a measurement needs the CopyMsrmnt licence feature.</summary>
+		/// <summary>Copies the structural element with its bars and their figures onto a new layer (needs the CopyMsrmnt licence feature).</summary>
 		public void DuplicateMsrmnt(Guid msrmntId)
 		{
-			if(!LicenseController.FeatureSupported(LicenseController.CopyMsrmnt)) ilLIB.MsgBoxRsrc("FeatureNotLicensed");
+			if(!LicenseController.FeatureSupported(LicenseController.CopyMsrmnt)) { ilLIB.MsgBoxRsrc("FeatureNotLicensed"); return; }
+			var src = MsrmntBase.LoadMeasurement(OperationId, Proj, msrmntId, MsrmntClassType.MsrmntRebars, vdDoc) as MsrmntRebars;
+			if(src == null || OperationMode.Recording) return;
+			var act = ActionsList.CreateAction(typeof(MsrmntRebarsNewStrctrlElmntAction), new MsrmntActionParams { ParentActionsList = m_ActionsList });
+			var m = (MsrmntRebars)OperationMode.AddMeasurement(src.MSRMNTType, ilLIB.GetGuid(src.MSRMNTStrcrlElmntLibId), src.MSRMNTParentGID, src.MSRMNTDescr);
+			m.MSRMNTCode = src.MSRMNTCode; m.MSRMNTColor = src.MSRMNTColor;
+			DataTable t = Proj.Data.Tables["RebarElmnts"];
+			foreach(DataRow r in t.Select().Where(x => ilLIB.o2g(x["MSRMNTGID"]) == msrmntId))
+			{
+				DataRow c = t.NewRow();
+				c.ItemArray = r.ItemArray; c["MREId"] = Guid.NewGuid(); c["MSRMNTGID"] = m.MSRMNTGID;
+				t.Rows.Add(c);
+				if(src.MSRMNTLayer != null)
+					foreach(vdFigure f in src.MSRMNTLayer.GetReferenceObjects().Where(f => f.GetXPropStr("MREId").Equals(r["MREId"].ToString(), StringComparison.OrdinalIgnoreCase)))
+					{
+						var copy = (vdFigure)f.Clone(vdDoc);
+						copy.Layer = m.MSRMNTLayer;
+						copy.SetXProp("MREId", c["MREId"].ToString());
+						vdDoc.ActiveLayOut.Entities.Add(copy);
+					}
+			}
+			m.Save(new MsrmntSaveParams { NotifyAfterSave = true, Action = act });
+			DocDraw(false);
 		}
 		#endregion
 

@@ -47,7 +47,11 @@ namespace bririzoMsrmntsRebars
 		public string Code { get; set; }
 		public Color Color { get; set; }
 		public void FromMsrmnt(MsrmntRebars m) { Descr = m.MSRMNTDescr; Code = m.MSRMNTCode; Color = m.MSRMNTColorClr; }
-		public void ToMsrmnt(MsrmntRebars m) { m.MSRMNTDescr = Descr; m.MSRMNTCode = Code; m.MSRMNTColor = Color.ToArgb(); }
+		/// <summary>A changed description renames the element's layer too.</summary>
+		public void ToMsrmnt(MsrmntRebars m) {
+			if(m.MSRMNTLayer != null && m.MSRMNTDescr != Descr) m.MSRMNTLayer.Name = m.MSRMNTLayer.Document.GetLayerName(Descr);
+			m.MSRMNTDescr = Descr; m.MSRMNTCode = Code; m.MSRMNTColor = Color.ToArgb();
+		}
 	}
 
 	internal static class RbrNotify

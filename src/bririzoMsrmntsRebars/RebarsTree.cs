@@ -149,7 +149,7 @@ namespace bririzoMsrmntsRebars
 			m_Proj.Save();
 		}
 
-		/// <summary>Gives the bars among the nodes (tree order) the codes prefix+num, prefix+num+1, ...</summary>
+		/// <summary>Gives the bars among the nodes (tree order) the codes prefix+num, prefix+num+1, ...; saves and tells the views.</summary>
 		public void RebuildCodes(Guid opId, Guid nodeId, List<Guid> nodeIds, string prefix, int num, bool onlyElement) {
 			var ids = new List<Guid>();
 			foreach(Guid id in nodeIds) {
@@ -162,6 +162,7 @@ namespace bririzoMsrmntsRebars
 			var glbl = (m_Proj.GetProjectModule(Activatar.lncModules.MsrmntRebars) as ProjectModuleRebars).GlblRbr.RbrElmnt;
 			if(ids.Contains(glbl.MREId)) glbl.ReloadCode();
 			m_Proj.Save();
+			RbrNotify.ProjReloaded(m_Proj);
 		}
 	}
 
