@@ -308,7 +308,10 @@ namespace DevExpress.XtraBars
 		{
 			if (!v.IsOnDropDown || !v.Pressed) { PerformClick(link); return; }
 			EventHandler idle = null;
-			idle = (s, e) => { Application.Idle -= idle; PerformClick(link); };
+			idle = (s, e) => {
+				Application.Idle -= idle;
+				try { PerformClick(link); } catch (Exception ex) { Application.OnThreadException(ex); }	// shown like any click's error
+			};
 			Application.Idle += idle;
 		}
 
