@@ -74,7 +74,6 @@ namespace ILVSLib
 		{
 			OperationId = operationId;
 			StartPosition = FormStartPosition.CenterParent;
-			Font = SystemFonts.MessageBoxFont;
 		}
 		public Guid OperationId { get; private set; }
 		/// <summary>Captions the bar items and focuses the first control to edit.</summary>

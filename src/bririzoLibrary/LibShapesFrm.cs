@@ -35,7 +35,7 @@ namespace bririzoLibrary
 			gcShpId = new GridColumn { FieldName = "ShpId", Name = "gcShpId", Caption = "ShpId" };
 			gcShpDescr = new GridColumn { FieldName = "ShpDescr", Name = "gcShpDescr", Caption = ilStandardLIB.RsrcMngr.GetStrRsrc("Description"), Visible = true, VisibleIndex = 0, Width = 300 };
 			xgvLibShapes.Columns.AddRange(new[] { gcShpId, gcShpDescr });
-			var pc = new PanelControl { Dock = DockStyle.Bottom, Height = 40 };
+			var pc = new PanelControl { Dock = DockStyle.Bottom, Height = 40, Width = ClientSize.Width };	// the buttons keep their distance from its right edge
 			sbOK = NewButton("OK", DialogResult.OK, 3);
 			sbNone = NewButton(ilStandardLIB.RsrcMngr.GetStrRsrc("None"), DialogResult.No, 2);
 			sbCancel = NewButton(ilStandardLIB.RsrcMngr.GetStrRsrc("Cancel"), DialogResult.Cancel, 1);

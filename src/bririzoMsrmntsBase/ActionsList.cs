@@ -108,6 +108,7 @@ namespace bririzoMsrmntsBase
 			if(child == null || !child.HasItems) return;
 			Add(child.m_Start ?? child.m_Items[0], layer, false);
 			child.m_Items.Clear();
+			Notify.SetButtons(Proj.ProjGID);	// Undo follows
 		}
 
 		/// <summary>Restores the last action's snapshot, saves, notifies; null when there is nothing to undo.</summary>

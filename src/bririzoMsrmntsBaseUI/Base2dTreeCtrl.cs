@@ -232,7 +232,7 @@ namespace bririzoMsrmntsBaseUI
 		public Guid NtfctnClientId { get { return OperationId; } }
 		public Guid NtfctnGroupId { get { return Proj == null ? Guid.Empty : Proj.ProjGID; } }
 		public NotificationClientClass NtfctnClass { get { return NotificationClientClass.eCLProjectView; } }
-		/// <summary>SetButtons requests refresh the buttons, after a change of the open sheet the whole view.</summary>
+		/// <summary>SetButtons requests refresh the buttons and the rows (a drawing command changes values), after a change of the open sheet the whole view.</summary>
 		public virtual bool HandleNotification(INotificationMessage message)
 		{
 			var m = message as ProjectViewNotificationMessage;
@@ -242,7 +242,7 @@ namespace bririzoMsrmntsBaseUI
 				m_LastDocCtrl = CurDocCtrl;
 				DrawingSelectedPageChanged();
 			}
-			else SetButtons();
+			else { SetButtons(); tlMain.Invalidate(); }
 			return true;
 		}
 		#endregion

@@ -199,16 +199,8 @@ namespace DevExpress.XtraEditors
 			box.TextChanged += (s, e) => { edited |= !setting; OnTextChanged(e); };
 		}
 		public RepositoryItemButtonEdit Properties { get; }
-		// Read-only: no typing, buttons disabled.
-		public bool ReadOnly
-		{
-			get { return box.ReadOnly; }
-			set
-			{
-				box.ReadOnly = value;
-				foreach (Button b in Controls.OfType<Button>()) b.Enabled = !value && ((EditorButton)b.Tag).Enabled;
-			}
-		}
+		// Read-only: no typing; the buttons still raise ButtonClick.
+		public bool ReadOnly { get { return box.ReadOnly; } set { box.ReadOnly = value; } }
 		// The value, shown through the repository item's CustomDisplayText; typed text replaces it.
 		public object EditValue
 		{

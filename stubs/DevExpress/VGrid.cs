@@ -178,7 +178,7 @@ namespace DevExpress.XtraVerticalGrid
 			{
 				bool ro = ReadOnly(e.Row);
 				if (e.Editor is TextBox) ((TextBox)e.Editor).ReadOnly = ro;
-				else if (e.Editor is ButtonEdit) ((ButtonEdit)e.Editor).ReadOnly = ro;
+				else if (e.Editor is ButtonEdit) { ((ButtonEdit)e.Editor).ReadOnly = ro; e.Editor.Enabled = OptionsBehavior.Editable; }
 				else e.Editor.Enabled = !ro;
 			}
 		}
