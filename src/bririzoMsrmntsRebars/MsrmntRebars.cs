@@ -47,13 +47,22 @@ namespace bririzoMsrmntsRebars
 		public string Code { get; set; }
 		public Color Color { get; set; }
 		public void FromMsrmnt(MsrmntRebars m) { Descr = m.MSRMNTDescr; Code = m.MSRMNTCode; Color = m.MSRMNTColorClr; }
-		public void ToMsrmnt(MsrmntRebars m) { m.MSRMNTDescr = Descr; m.MSRMNTCode = Code; m.MSRMNTColor = Color.ToArgb(); }
+		/// <summary>A changed description renames the element's layer too.</summary>
+		public void ToMsrmnt(MsrmntRebars m) {
+			if(m.MSRMNTLayer != null && m.MSRMNTDescr != Descr) m.MSRMNTLayer.Name = m.MSRMNTLayer.Document.GetLayerName(Descr);
+			m.MSRMNTDescr = Descr; m.MSRMNTCode = Code; m.MSRMNTColor = Color.ToArgb();
+		}
 	}
 
 	internal static class RbrNotify
 	{
 		public static void ProjReloaded(IProjectDomainExt proj) {
 			NotificationsManager.SendNotification(new ProjectViewNotificationMessage(ProjectViewNotificationCode.ProjReloaded, proj.ProjGID, new pncRefreshViewsInfo { IsRebars = true }));
+		}
+		/// <summary>A bar changed in the drawing: the tree is rebuilt, then the focused node's page shows the new data.</summary>
+		public static void DataModified(IProjectDomainExt proj, vdDocument doc) {
+			ProjReloaded(proj);
+			NotificationsManager.SendNotification(new SheetNotificationMessage(DrawingNotificationCode.SheetDataModified, proj.ProjGID, new bririzoLib.SheetSpecNtfMsg { SheetDoc = doc }));
 		}
 		public static void SaveDoc(IProjectDomainExt proj, vdDocument doc, Guid sheetId) {
 			if(doc != null && sheetId != Guid.Empty) proj.SetSheetDoc(sheetId, doc.SaveToString());
