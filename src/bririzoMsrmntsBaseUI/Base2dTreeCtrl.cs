@@ -52,7 +52,7 @@ namespace bririzoMsrmntsBaseUI
 			int id = 90000;
 			foreach(string name in new[] { "bbiAddStrctrlElmnt", "bbiSubStrcrlElmnt", "bbiAssignMeasurementToItems" })
 			{
-				var item = new BarButtonItem { Id = ++id, Name = name, Caption = ilUIUtils.CaptionOf(name), Category = bmMain.Categories[name == "bbiAddStrctrlElmnt" ? "Edit" : name == "bbiSubStrcrlElmnt" ? "FocusedNodeIsMeasurement" : "SheetIsOpen"] };
+				var item = new BarButtonItem { Id = ++id, Name = name, Caption = ilUIUtils.CaptionOf(name), Category = bmMain.Categories[name == "bbiAddStrctrlElmnt" ? "SheetIsOpen" : name == "bbiSubStrcrlElmnt" ? "FocusedNodeIsMeasurement" : "FocusedNodeIsSheet"] };
 				bmMain.Items.Add(item);
 				bar1.AddItem(item);
 			}
@@ -232,7 +232,7 @@ namespace bririzoMsrmntsBaseUI
 		public Guid NtfctnClientId { get { return OperationId; } }
 		public Guid NtfctnGroupId { get { return Proj == null ? Guid.Empty : Proj.ProjGID; } }
 		public NotificationClientClass NtfctnClass { get { return NotificationClientClass.eCLProjectView; } }
-		/// <summary>SetButtons requests refresh the buttons, after a change of the open sheet the whole view.</summary>
+		/// <summary>SetButtons requests refresh the buttons and the rows (a drawing command changes values), after a change of the open sheet the whole view.</summary>
 		public virtual bool HandleNotification(INotificationMessage message)
 		{
 			var m = message as ProjectViewNotificationMessage;
@@ -242,7 +242,7 @@ namespace bririzoMsrmntsBaseUI
 				m_LastDocCtrl = CurDocCtrl;
 				DrawingSelectedPageChanged();
 			}
-			else SetButtons();
+			else { SetButtons(); tlMain.Invalidate(); }
 			return true;
 		}
 		#endregion

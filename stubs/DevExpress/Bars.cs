@@ -74,7 +74,6 @@ namespace DevExpress.XtraBars
 		}
 	}
 
-	// Each bar is a ToolStrip in the top (or bottom) BarDockControl of Form.
 	public class BarManager : Component, ISupportInitialize
 	{
 		Control form;
@@ -115,7 +114,6 @@ namespace DevExpress.XtraBars
 			{
 				if (b.Strip == null)
 				{
-					// Bars wrap instead of overflowing.
 					b.Strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, Tag = b, Dock = DockStyle.Top, LayoutStyle = ToolStripLayoutStyle.Flow, ShowItemToolTips = false };
 					b.Strip.SizeChanged += (s, e) => (b.Strip.Parent as BarDockControl)?.FitBars();
 					b.ItemLinks.Show(b.Strip);
@@ -131,7 +129,7 @@ namespace DevExpress.XtraBars
 	public class BarDockControl : Panel
 	{
 		public BarManager Manager;
-		// Resized after the layout: Mono keeps the old window height if resized during it.
+		// Mono may give a stale size, and keeps the old window height if resized during layout: refit after it.
 		internal void FitBars()
 		{
 			Action fit = () => Height = Controls.Cast<Control>().Where(c => ((Bar)c.Tag).Visible).Sum(c => c.Height);
@@ -195,8 +193,8 @@ namespace DevExpress.XtraBars
 			return v;
 		}
 
-		// A drop-down click runs once the menus closed, else a command's own loop (drawing) leaves them holding the mouse.
-		// Mono drops BeginInvoke errors: they go to Application.ThreadException.
+		// Drop-down clicks run once the menus closed, else a command's own loop leaves them holding the mouse.
+		// Mono drops BeginInvoke errors: sent to ThreadException.
 		void Click(ToolStripItem v)
 		{
 			if (!v.IsOnDropDown || !v.Pressed) PerformClick();

@@ -107,7 +107,6 @@ namespace DevExpress.XtraEditors
 	// Properties is the control itself.
 	public class PictureEdit : PictureBox
 	{
-		public PictureEdit() { BorderStyle = BorderStyle.FixedSingle; }
 		public PictureEdit Properties => this;
 		public CameraMenuItemVisibility ShowCameraMenuItem;
 		public new PictureSizeMode SizeMode { get { return (PictureSizeMode)base.SizeMode; } set { base.SizeMode = (PictureBoxSizeMode)value; } }
@@ -137,7 +136,6 @@ namespace DevExpress.XtraEditors
 		public ButtonEdit(RepositoryItemButtonEdit properties)
 		{
 			Properties = properties;
-			Height = box.PreferredHeight;
 			Controls.Add(box);
 			foreach (EditorButton eb in properties.Buttons)
 			{
@@ -153,7 +151,7 @@ namespace DevExpress.XtraEditors
 		public override string Text { get { return box.Text; } set { box.Text = value; } }
 	}
 
-	// A modal form "XtraMessageBoxForm" with buttons "btn" + DialogResult (OK, or Yes and No).
+	// Form "XtraMessageBoxForm", buttons "btn" + DialogResult.
 	public static class XtraMessageBox
 	{
 		public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)

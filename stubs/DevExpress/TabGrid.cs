@@ -67,7 +67,7 @@ namespace DevExpress.XtraGrid.Columns
 
 namespace DevExpress.XtraGrid
 {
-	// A read-only DataGridView (Grid) showing DataSource through MainView.
+	// Grid: a read-only DataGridView.
 	public class GridControl : UserControl, ISupportInitialize
 	{
 		public const int InvalidRowHandle = int.MinValue;
@@ -116,7 +116,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public string ActiveFilterString { get { return filter; } set { filter = value; if (Rows != null) Rows.RowFilter = value; } }
 
-		int RowCount => Rows?.Count ?? 0;
+		public int RowCount => Rows?.Count ?? 0;
 
 		public int FocusedRowHandle
 		{

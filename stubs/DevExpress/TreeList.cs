@@ -39,7 +39,8 @@ namespace DevExpress.XtraTreeList.Nodes
 		public TreeListNode PrevNode { get { var s = ParentNode?.Nodes ?? TreeList.Nodes; return s.ElementAtOrDefault(s.IndexOf(this) - 1); } }
 		public object GetValue(TreeListColumn column) { return this[column.FieldName]; }
 		public object GetValue(string fieldName) { return this[fieldName]; }
-		public void SetValue(TreeListColumn column, object value) { DataHelper.SetValue(Row, column.FieldName, value); TreeList.Invalidate(); }
+		public void SetValue(TreeListColumn column, object value) { SetValue(column.FieldName, value); }
+		public void SetValue(string fieldName, object value) { DataHelper.SetValue(Row, fieldName, value); TreeList.Invalidate(); }
 		public object this[string fieldName] => DataHelper.GetValue(Row, fieldName);
 	}
 }
@@ -65,7 +66,6 @@ namespace DevExpress.XtraTreeList
 	public class TreeListPaintAppearance { public AppearanceObject Row = new AppearanceObject(); }
 	public class TreeListViewInfo { public TreeListPaintAppearance PaintAppearance = new TreeListPaintAppearance(); }
 
-	// Nodes from DataSource rows by KeyFieldName/ParentFieldName/RootValue.
 	public class TreeList : Control, ISupportInitialize
 	{
 		object source;
@@ -100,7 +100,6 @@ namespace DevExpress.XtraTreeList
 		public event CustomDrawNodeCellEventHandler CustomDrawNodeCell;
 		public event CompareNodeValuesEventHandler CompareNodeValues;
 
-		// Setting it rebuilds the nodes, keeping the focused key if it still exists.
 		public object DataSource
 		{
 			get { return source; }
@@ -240,7 +239,7 @@ namespace DevExpress.XtraTreeList
 					if (chk != null) ControlPaint.DrawCheckBox(g, r.X, r.Y, 13, 13, chk.IsChecked(v) ? ButtonState.Checked | ButtonState.Flat : ButtonState.Flat);
 					else if (cell.Item1.ColumnEdit is RepositoryItemColorEdit)
 						using (Brush b = new SolidBrush(RepositoryItemColorEdit.ToColor(v))) { g.FillRectangle(b, r); g.DrawRectangle(Pens.Gray, r); }
-					else TextRenderer.DrawText(g, ce.CellText, Font, cell.Item2, n == focused ? SystemColors.HighlightText : ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | (v is ValueType && !(v is Guid) ? TextFormatFlags.Right : 0));
+					else TextRenderer.DrawText(g, ce.CellText, Font, cell.Item2, n == focused ? SystemColors.HighlightText : ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | (v is ValueType && !(v is Guid) ? TextFormatFlags.Right : 0));
 				}
 			}
 			base.OnPaint(e);

@@ -54,7 +54,10 @@ namespace DevExpress.XtraVerticalGrid
 		string builtSig;
 		List<Ed> rows = new List<Ed>();
 
-		public PropertyGridControl() { AutoScroll = true; BackColor = SystemColors.Window; OptionsBehavior.Changed = ApplyReadOnly; }
+		public PropertyGridControl() { AutoScroll = true; BackColor = SystemColors.Window; OptionsBehavior.Changed = ApplyReadOnly; Application.Idle += ShowValues; }
+		// Idle: the cells follow the object's values unless an edit is pending.
+		void ShowValues(object sender, EventArgs e) { if (Visible && selected != null && !rows.Any(x => x.Dirty)) UpdateData(); }
+		protected override void Dispose(bool disposing) { Application.Idle -= ShowValues; base.Dispose(disposing); }
 
 		public readonly OptionsBehavior OptionsBehavior = new OptionsBehavior();
 		public readonly RowCollection Rows = new RowCollection();
@@ -110,7 +113,7 @@ namespace DevExpress.XtraVerticalGrid
 
 		string Sig() { return string.Join("|", Walk(Rows).Select(r => r.Name + r.Properties.Caption + r.Properties.RowEdit?.GetHashCode())); }
 
-		// Locked: not edited at all; a read-only property still lets ButtonEdit buttons work.
+		// A read-only property still lets ButtonEdit buttons work.
 		bool Locked(BaseRow r) { return !OptionsBehavior.Editable || r.Properties.ReadOnly || (r as PGridEditorRow)?.OptionsRow.AllowFocus == false; }
 		bool ReadOnly(BaseRow r) { return Locked(r) || Prop(r)?.IsReadOnly != false; }
 
