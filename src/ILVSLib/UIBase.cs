@@ -75,6 +75,7 @@ namespace ILVSLib
 			OperationId = operationId;
 			StartPosition = FormStartPosition.CenterParent;
 			ControlBox = (CreateParams.ClassStyle & 0x200) == 0;	// CS_NOCLOSE: no close box (Mono shows one otherwise)
+			ShowInTaskbar = false;	// set here: Mono rebuilds the window when it changes after the handle exists
 		}
 		public Guid OperationId { get; private set; }
 		/// <summary>Captions the bar items and focuses the first control to edit.</summary>

@@ -193,11 +193,11 @@ namespace DevExpress.XtraBars
 			return v;
 		}
 
-		// Drop-down clicks run once the menus closed, else a command's own loop leaves them holding the mouse.
+		// Mouse clicks run once the menus closed and the strip let go of the mouse, else a command's own loop loses its first click to them.
 		// Mono drops BeginInvoke errors: sent to ThreadException.
 		void Click(ToolStripItem v)
 		{
-			if (!v.IsOnDropDown || !v.Pressed) PerformClick();
+			if (!v.Pressed) PerformClick();
 			else v.Owner.BeginInvoke((Action)(() => { try { PerformClick(); } catch (Exception e) { Application.OnThreadException(e); } }));
 		}
 
