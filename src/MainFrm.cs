@@ -95,19 +95,19 @@ namespace quasaNex
 			ilUserControl ctrl = null;
 			Form f = ActiveForm ?? this;
 			for(Control c = f.ActiveControl; c != null && ctrl == null; c = c.Parent) ctrl = c as ilUserControl;
-			if(ctrl == null) ctrl = Visible(f) ?? OwnedForms.Where(o => o.Visible).Select(Visible).FirstOrDefault(x => x != null) ?? Visible(this);
+			if(ctrl == null) ctrl = VisibleEditor(f) ?? OwnedForms.Where(o => o.Visible).Select(VisibleEditor).FirstOrDefault(x => x != null) ?? VisibleEditor(this);
 			if(ctrl == null) { ilLIB.MsgBoxRsrc("NothingToExport"); return; }
 			string file = ilLIB.GetFileToSave(MsgsConsts.XLSFileFilter, "");
 			if(string.IsNullOrEmpty(file)) return;
 			if(System.IO.File.Exists(file) && ilLIB.IsFileOpen(file)) { ilLIB.MsgBoxRsrc("FileIsOpen"); return; }
 			ctrl.ExportFormToXLS(file);
 		}
-		static ilUserControl Visible(Control root)
+		static ilUserControl VisibleEditor(Control root)
 		{
 			foreach(Control c in root.Controls)
 			{
 				if(!c.Visible) continue;
-				ilUserControl u = c as ilUserControl ?? Visible(c);
+				ilUserControl u = c as ilUserControl ?? VisibleEditor(c);
 				if(u != null) return u;
 			}
 			return null;
