@@ -114,8 +114,9 @@ namespace quasaNex.Tests
 		[Fact]
 		public void J6_DeleteBarAndElementAfterConfirmation()
 		{
-			using(var app = new TestApp(Seed))
+			using(var app = new TestApp(p => { Seed(p); p.Data.Tables["RebarElmnts"].Rows.Find(Bar2)["MREWBSId"] = p.Data.Tables["WBS"].Rows[1]["WPGID"]; }))
 			{
+				app.OpenSheet();
 				app.Focus(Bar2);
 				TestApp.Press(DialogResult.No);
 				app.Click("bbiDeleteX__Measurement");
@@ -124,6 +125,8 @@ namespace quasaNex.Tests
 				app.Click("bbiDeleteX__Measurement");
 				Null(app.Node(Bar2));
 				Equal(Bar, Focused(app));
+				Values("K1");
+				app.Click("bbiRebuildCodes");
 				app.Focus(El);
 				TestApp.Press(DialogResult.Yes);
 				typeof(Control).GetMethod("OnKeyDown", NP).Invoke(app.TL, new object[] { new KeyEventArgs(Keys.Delete) });

@@ -74,7 +74,7 @@ namespace bririzoMsrmntsRebars
 			var m = RbrElmnt.Msrmnt;
 			if(m == null) return;
 			Load(Guid.Empty, proj, m.MSRMNTGID, RbrElmnt.MREId, m.Doc == null ? doc : m.Doc, false, false);
-			if(!RbrElmnt.Exists) RbrElmnt = new RebarElmnt(null, Guid.Empty);
+			if(!RbrElmnt.Exists) RbrElmnt = new RebarElmnt(null, Guid.Empty, proj);
 		}
 
 		public static GlobalRebarElmnt Of(IProjectDomainExt proj) {
@@ -83,7 +83,7 @@ namespace bririzoMsrmntsRebars
 		}
 		internal static void ForgetDeleted(IProjectDomainExt proj) {
 			var g = Of(proj);
-			if(g != null && g.RbrElmnt.Msrmnt != null && !g.RbrElmnt.Exists) g.RbrElmnt = new RebarElmnt(null, Guid.Empty);
+			if(g != null && g.RbrElmnt.Msrmnt != null && !g.RbrElmnt.Exists) g.RbrElmnt = new RebarElmnt(null, Guid.Empty, proj);
 		}
 
 		/// <summary>A bar figure was moved or edited in the drawing: the bar's quantities follow.</summary>
@@ -112,7 +112,9 @@ namespace bririzoMsrmntsRebars
 		Guid m_TypeId, m_WBSId, m_TblLibShapeId;
 
 		public MsrmntRebars Msrmnt { get; private set; }
-		public IProjectDomainExt Proj { get { return Msrmnt == null ? null : Msrmnt.Proj; } }
+		readonly IProjectDomainExt m_Proj;
+		/// <summary>An empty bar (no measurement) keeps the project it was made for.</summary>
+		public IProjectDomainExt Proj { get { return Msrmnt == null ? m_Proj : Msrmnt.Proj; } }
 		vdDocument Doc { get { return Msrmnt == null ? null : Msrmnt.Doc; } }
 		DataRow Row { get { return Msrmnt == null ? null : Dt.Find(Proj.Data.Tables["RebarElmnts"], "MREId", MREId); } }
 		internal bool Exists { get { return Row != null; } }
@@ -155,8 +157,8 @@ namespace bririzoMsrmntsRebars
 		public void SetModified(bool modified) { m_Modified = modified; }
 		public bool Enabled { get { return Msrmnt != null && Msrmnt.MSRMNTLayer != null; } }
 
-		public RebarElmnt(MsrmntRebars msrmnt, Guid reId) {
-			Msrmnt = msrmnt; MREId = reId;
+		public RebarElmnt(MsrmntRebars msrmnt, Guid reId, IProjectDomainExt proj = null) {
+			Msrmnt = msrmnt; MREId = reId; m_Proj = proj;
 			m_Code = m_Descr = m_SizeCode = m_MarkingFig = MREShapeParams = "";
 			m_ElmntsNo = m_BarsNo = m_VisibilityMode = 1;
 			DataRow r = Row;
