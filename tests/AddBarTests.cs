@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Columns;
@@ -162,6 +163,10 @@ namespace quasaNex.Tests
 			{
 				var doc = app.Doc.vdDoc;
 				int figs = doc.ActiveLayOut.Entities.Count, blocks = doc.Blocks.Count(b => !b.Deleted);
+				bool lost = false;	// Esc pressed at once goes to the focused control, as the user's key does
+				During(app, () => { typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(TestApp.All(app.Main).FirstOrDefault(c => c.Focused) ?? app.Main, new object[] { new KeyEventArgs(Keys.Escape) }); if(lost = doc.Input.Count == 0) doc.Input.EnqueueEscape(); });
+				app.Click("bbiDrawingLineRebar");
+				Assert.False(lost);
 				doc.Input.EnqueuePoint(0, 0); doc.Input.EnqueueEscape();
 				app.Click("bbiDrawingLineRebar");
 				PickShape(150, false);
@@ -173,7 +178,7 @@ namespace quasaNex.Tests
 				app.Click("bbiLibraryFigureRebar");
 				Assert.Equal(figs, doc.ActiveLayOut.Entities.Count);
 				Assert.Equal(blocks, doc.Blocks.Count(b => !b.Deleted));
-				Assert.Equal(5, app.Node(El).Nodes.Count);
+				Assert.Equal(6, app.Node(El).Nodes.Count);
 				Assert.Equal(0d, app.TL.FocusedNode.GetValue("Value"));
 			}
 		}

@@ -184,6 +184,13 @@ namespace quasaNex.Tests
 				Pick(200, 150);
 				Mouse(MouseButtons.Left, 300, 200, 300, 300);
 				if(i == 0) app.Focus(app.SheetId);
+				else {	// a Move then Undo reverts only the move
+					Dc.Input.EnqueuePoint(0, 0); Dc.Input.EnqueuePoint(50, 0);
+					app.Doc.bbiMove__Selection.PerformClick();
+					app.Doc.bbiUndo.PerformClick(); TestApp.Pump();
+					At((vdPolyline)Dc.ActiveLayOut.Entities.Last, 0, 100, 150);
+					Assert.NotEqual(2.5, Val(id));	// the grip edit stays
+				}
 				app.Doc.bbiUndo.PerformClick(); TestApp.Pump();
 				Assert.Equal(2.5, Val(id));
 				At((vdPolyline)Dc.ActiveLayOut.Entities.Last, 2, 300, 200);

@@ -55,7 +55,13 @@ namespace quasaNex.Tests
 		[Fact]
 		public void J3_FocusShowsElementPageOrBarEditorOrNothing()
 		{
-			using(var app = new TestApp(p => TestApp.ElementWithBar(p, El, Bar)))
+			using(var app = new TestApp(p => {
+				TestApp.ElementWithBar(p, El, Bar);
+				var d = new VectorDraw.Professional.vdObjects.vdDocument(); Guid s = (Guid)p.Sheets.Rows[0]["SHTGID"];
+				d.LoadFromString(p.GetSheetDoc(s));
+				d.Layers.AddItem(new vdLayer { Name = "Beam B1" }).XProperties.SetValue("MSRMNTGID", El.ToString());	// as adding the element leaves it
+				p.SetSheetDoc(s, d.SaveToString());
+			}))
 			{
 				var tabs = TestApp.Field<XtraTabControl>(app.Tree, "xtcRebarsTree");
 				var split = TestApp.Field<SplitContainerControl>(app.Tree, "sccMainTree");
@@ -68,6 +74,9 @@ namespace quasaNex.Tests
 				Assert.True(TestApp.Field<XtraTabPage>(app.Tree, "xtpRebarElmnt").PageVisible);
 				var editor = TestApp.Field<RebarElmntCtrl>(app.Tree, "m_RebarElmntCtrl");
 				Assert.Equal(Bar, ((RebarElmnt)editor.pgcRebarElmnt.SelectedObject).MREId);
+				Assert.False(editor.pgcRebarElmnt.OptionsBehavior.Editable);	// no sheet open
+				app.Click("bbiOpenDocument__Sheet");
+				Assert.True(editor.pgcRebarElmnt.OptionsBehavior.Editable);
 				Assert.Equal(SplitPanelVisibility.Both, split.PanelVisibility);
 				app.Focus(app.SheetId);
 				Assert.Equal(SplitPanelVisibility.Panel1, split.PanelVisibility);

@@ -176,8 +176,12 @@ namespace bririzoMsrmntsBaseUI
 			TreeListNode n = ilLIB.IsGuid(id) ? tlMain.FindNodeByKeyID(new Guid(id)) : null;
 			if(n != null && dom == DrawingOperationMode.Insertion) tlMain.SetFocusedNode(n);
 		}
+		/// <summary>The focused node is handled again with the sheet now open (a bar loads with its drawing).</summary>
 		protected virtual void DrawingSelectedPageChanged()
 		{
+			TreeListNode node = tlMain.FocusedNode;
+			tlMain.SetFocusedNode(null);
+			tlMain.SetFocusedNode(node);
 			SetVisibilityColumnFocus(tlMain.FocusedNode);
 			tlMain.Invalidate();
 			SetButtons();

@@ -109,7 +109,7 @@ namespace bririzoMsrmntsBaseUI
 			}
 			finally { vdDoc.ToolTipText = ""; }
 		}
-		/// <summary>Transforms the selected figures by the matrix getMatrix asks for (null: nothing done); returns them.</summary>
+		/// <summary>Transforms the selected figures by the matrix getMatrix asks for (null: nothing done) as one undoable action; returns them.</summary>
 		vdSelection TransformSelection(Func<vdSelection, Matrix> getMatrix)
 		{
 			var sel = new vdSelection();
@@ -120,6 +120,7 @@ namespace bririzoMsrmntsBaseUI
 			try { m = getMatrix(sel); }
 			finally { StopRecording(true); }
 			if(m == null) return null;
+			m_DocCtrl.m_ActionsList.Add(ActionsList.CreateAction(typeof(MsrmntRebarsEditFigureAction), new MsrmntActionParams { ParentActionsList = m_DocCtrl.m_ActionsList }), null, false);
 			foreach(vdFigure f in sel) { f.Transformby(m); f.UpdateEx(); }
 			vdDoc.Redraw();
 			return sel;

@@ -535,7 +535,7 @@ namespace VectorDraw.Professional.vdObjects
 		// Nested message loop; step returns null to go on, else the result.
 		bool Run(Func<object, bool?> step)
 		{
-			if (m_Doc.InAction) return false; m_Doc.InAction = true;
+			if (m_Doc.InAction) return false; m_Doc.InAction = true; m_Doc.Redraw();
 			try
 			{
 				while (true)
@@ -630,8 +630,8 @@ namespace VectorDraw.Professional.Control
 			get { return m_Doc; }
 			set { if (m_Doc != null) m_Doc.Changed -= Doc_Changed; m_Doc = value; if (m_Doc != null) m_Doc.Changed += Doc_Changed; ZoomExtents(); }
 		}
-		// Painting must not invalidate: fit here, ignore changes raised while painting.
-		void Doc_Changed(object sender, EventArgs e) { if (m_Painting) return; if (!m_Doc.InAction && m_DragFig == null) Fit(); Invalidate(); }
+		// Painting must not invalidate: fit here, ignore changes raised while painting; a running command takes the keys (Esc).
+		void Doc_Changed(object sender, EventArgs e) { if (m_Painting) return; if (m_Doc.InAction) Focus(); else if (m_DragFig == null) Fit(); Invalidate(); }
 		protected override void Dispose(bool disposing) { if (disposing && m_Doc?.InAction == true) m_Doc.Input.EnqueueEscape(); base.Dispose(disposing); }
 		protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); ZoomExtents(); }
 		public gPoint ScreenToWorld(Point p) => m_W2S.GetInvertion().Transform(new gPoint(p.X, p.Y));
