@@ -58,8 +58,13 @@ namespace quasaNex.Tests
 				var g = TestApp.Field<DataGridView>(f, "gcInputValues");
 				Assert.Equal("100", g.Rows[0].Cells[1].Value);	// 1 m in the drawing's cm
 				Assert.NotNull(TestApp.Field<PictureEdit>(f, "peRebarElmnt").Image);
-				g.Rows[0].Cells[1].Value = sideA.ToString();
-				TestApp.Field<SimpleButton>(f, okParams ? "btnOk" : "btnCancel").PerformClick();
+				TestApp.Press(DialogResult.OK, "MessageBoxForm");
+				g.Rows[0].Cells[1].Value = "abc";
+				TestApp.Field<SimpleButton>(f, "btnOk").PerformClick();	// refused: stays open
+				TestApp.Answer(h => h == f, h => {
+					g.Rows[0].Cells[1].Value = sideA.ToString();
+					TestApp.Field<SimpleButton>(f, okParams ? "btnOk" : "btnCancel").PerformClick();
+				});
 			});
 			TestApp.Answer(f => f is ShapeSelectFrm, f => {
 				var v = TestApp.Field<GridView>(f, "xgvLibShapes");

@@ -62,6 +62,10 @@ namespace quasaNex.Tests
 				Assert.Equal("Ø8 Ø10 Ø12 Ø14 Ø16 Ø20 Ø25", Items("RebarSizeCode"));
 				Set("RebarTypeId", 1); Set("RebarSizeCode", "Ø16"); Set("VisibilityMode", 1); Set("MarkingFig", "Cross");
 				Set("Descr", "Top bar"); Set("Code", "T7"); Set("MarkingFigSize", "0.2"); Set("ElmntsNo", "2"); Set("Rotation", 90); Set("BarsNo", "3");
+				var fig = Re.GetShape().Figure; bool shown = true;
+				app.Doc.vdDoc.Changed += (s, e) => shown = fig.Visible;
+				ed.Save();
+				Assert.False(shown);	// File > Save: the hidden bar is redrawn at once
 				app.Focus(El);
 				DataRow r = Saved(app, id);
 				Assert.Equal(new object[] { "4a0c2f1e-0001-4c5b-9a01-000000000002", "Ø16", 2, "Cross", 0.2, "Top bar", "T7", 2, 90, 6 },
@@ -123,7 +127,10 @@ namespace quasaNex.Tests
 			{
 				var pl = (vdPolyline)Re.GetShape().Figure;
 				foreach(string a in new[] { "120", "150" }) {
-					TestApp.Answer(f => f is ShapeSidesFrm, f => { Values(f, a, "40"); Ok(f); });
+					TestApp.Answer(f => f is ShapeSidesFrm, f => {
+						TestApp.Press(DialogResult.OK, "MessageBoxForm"); Values(f, "x"); Ok(f);	// refused: stays open
+						TestApp.Answer(g => g == f, g => { Values(f, a, "40"); Ok(f); });
+					});
 					Item("bbiSetSideLengths");
 				}
 				Assert.Equal(160, pl.Length(), 6);

@@ -46,7 +46,7 @@ namespace quasaNex.Tests
 		static vdLayer Layer(TestApp app, Guid id) { return ILVSLib.vdDocumentExt.GetLayerOnXProp(app.Doc.vdDoc, "MSRMNTGID", id.ToString()); }
 		static Guid Focused(TestApp app) { return app.TL.FocusedNode == null ? Guid.Empty : (Guid)app.TL.FocusedNode.GetValue("Id"); }
 		static object Val(TestApp app, Guid id, string c) { return app.Node(id).GetValue(c); }
-		static void Press(Form f, DialogResult res) { TestApp.All(f).OfType<Button>().First(b => b.DialogResult == res).PerformClick(); }
+		static void Press(Form f, DialogResult res) { TestApp.All(f).OfType<Button>().First(b => b.DialogResult == res || b.Text == res.ToString()).PerformClick(); }
 		/// <summary>Answers the next value grid: row i gets vals[i] (null: kept).</summary>
 		static void Values(params string[] vals)
 		{
@@ -61,9 +61,13 @@ namespace quasaNex.Tests
 		{
 			TestApp.Answer(f => f is StrctrlElmntFrm, f => {
 				if(descr == null) { Press(f, DialogResult.Cancel); return; }
-				f.Controls["teDescr"].Text = descr; f.Controls["teCode"].Text = code;
-				if(clr != null) f.Controls["ceColor"].BackColor = clr.Value;
-				Press(f, DialogResult.OK);
+				f.Controls["teDescr"].Text = " ";
+				Press(f, DialogResult.OK);	// refused: the dialog stays open
+				TestApp.Answer(g => g == f, g => {
+					f.Controls["teDescr"].Text = descr; f.Controls["teCode"].Text = code;
+					if(clr != null) f.Controls["ceColor"].BackColor = clr.Value;
+					Press(f, DialogResult.OK);
+				});
 			});
 			app.Click(item);
 			return Focused(app);

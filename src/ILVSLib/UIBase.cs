@@ -111,7 +111,7 @@ namespace ILVSLib
 			gcInputValues.Columns[0].ReadOnly = true;
 			gcInputValues.Columns[0].DefaultCellStyle.BackColor = SystemColors.Control;
 			pcDialog = new PanelControl { Dock = DockStyle.Bottom, Height = 40, Name = "pcDialog" };
-			btnOk = new SimpleButton { Text = "OK", DialogResult = DialogResult.OK, Size = new Size(75, 23), Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Name = "btnOk" };
+			btnOk = new SimpleButton { Text = "OK", Size = new Size(75, 23), Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Name = "btnOk" };
 			btnCancel = new SimpleButton { Text = ilStandardLIB.RsrcMngr.GetStrRsrc("Cancel"), DialogResult = DialogResult.Cancel, Size = new Size(75, 23), Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Name = "btnCancel" };
 			pcDialog.Controls.Add(btnOk);
 			pcDialog.Controls.Add(btnCancel);
@@ -146,12 +146,12 @@ namespace ILVSLib
 				if(!TryConvert(s, v.Value, out val))
 				{
 					MessageBox.Show(this, string.Format(ilStandardLIB.RsrcMngr.GetStrRsrc("InvalidValue") + ": {0}", v.Caption ?? v.Name), Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-					DialogResult = DialogResult.None;
 					gcInputValues.CurrentCell = gcInputValues.Rows[i].Cells[1];
 					return;
 				}
 				v.Value = val;
 			}
+			DialogResult = DialogResult.OK;
 		}
 		/// <summary>Converts the typed text to the type of the old value (numbers in the current or invariant culture).</summary>
 		internal static bool TryConvert(string s, object old, out object val)

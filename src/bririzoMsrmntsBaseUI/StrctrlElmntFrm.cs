@@ -37,14 +37,15 @@ namespace bririzoMsrmntsBaseUI
 				Controls.Add(new Label { Text = ilStandardLIB.RsrcMngr.GetStrRsrc(key), Location = new Point(12, y), AutoSize = true });
 				y += 30;
 			}
-			var ok = new SimpleButton { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(190, 114), Size = new Size(75, 23), Name = "sbOK" };
+			var ok = new SimpleButton { Text = "OK", Location = new Point(190, 114), Size = new Size(75, 23), Name = "sbOK" };
 			var cancel = new SimpleButton { Text = ilStandardLIB.RsrcMngr.GetStrRsrc("Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(271, 114), Size = new Size(75, 23), Name = "sbCancel" };
 			ok.Click += (s, e) =>
 			{
-				if(m_Descr.Text.Trim() == "") { DialogResult = DialogResult.None; m_Descr.Focus(); return; }
+				if(m_Descr.Text.Trim() == "") { m_Descr.Focus(); return; }
 				m_Elmnt.Descr = m_Descr.Text.Trim();
 				m_Elmnt.Code = m_Code.Text.Trim();
 				m_Elmnt.Color = m_Color.BackColor;
+				DialogResult = DialogResult.OK;
 			};
 			Controls.AddRange(new Control[] { m_Descr, m_Code, m_Color, ok, cancel });
 			AcceptButton = ok;

@@ -221,6 +221,7 @@ namespace bririzoMsrmntsRebars
 				var ins = f as vdInsert;
 				if(ins != null && MRELibShapeId != Guid.Empty && bririzoLib.ilLIB.ToInt(f.GetXPropStr("MREFigType"), 0) == (int)RBRFigType.Rebar) ins.Rotation = MRERotation * Math.PI / 180d;
 			}
+			if(Doc != null) Doc.Redraw();
 		}
 
 		public IShape GetShape() {
