@@ -33,7 +33,7 @@ namespace quasaNex
 			StartPosition = FormStartPosition.CenterScreen;
 
 			var file = new ToolStripMenuItem(Rsrc("File"));
-			file.DropDownItems.Add(Rsrc("Save"), null, (s, e) => m_Tree.Save()).Name = "miSave";
+			file.DropDownItems.Add(Rsrc("Save"), null, (s, e) => { if(!ContainsFocus) Focus(); m_Tree.Save(); }).Name = "miSave";	// focus here as a click gives it on Windows: the floating editor posts its typed value
 			m_ClosePanel = new ToolStripMenuItem(Rsrc("ClosePanel"), null, (s, e) => SetPanelVisible(false)) { Name = "miClosePanel" };
 			m_ShowPanel = new ToolStripMenuItem(Rsrc("ShowPanel"), null, (s, e) => SetPanelVisible(true)) { Name = "miShowPanel", Enabled = false };
 			file.DropDownItems.Add(m_ClosePanel);

@@ -44,7 +44,7 @@ namespace quasaNex.Tests
 			else c.Text = (string)v;
 		}
 		string Items(string row) { return string.Join(" ", ((ComboBox)Ed(row)).Items.Cast<object>()); }
-		void Btn(string row) { TestApp.All(Ed(row)).OfType<Button>().First().PerformClick(); TestApp.Pump(); }
+		void Btn(string row) { Button b = TestApp.All(Ed(row)).OfType<Button>().First(); b.Focus(); b.PerformClick(); TestApp.Pump(); }
 		void Item(string name) { var b = TestApp.Field<BarItem>(ed, name); Assert.True(b.Enabled, name); b.PerformClick(); TestApp.Pump(); }
 		static VectorDraw.Professional.vdPrimaries.vdFigure[] Figs(TestApp app, int t) { return app.Doc.vdDoc.ActiveLayOut.Entities.Where(f => !f.Deleted && f.GetXPropStr("MREFigType") == t.ToString()).ToArray(); }
 		static DataRow Saved(TestApp app, Guid id) { return app.Reload().Data.Tables["RebarElmnts"].Rows.Find(id); }
@@ -89,11 +89,11 @@ namespace quasaNex.Tests
 			{
 				Msg(); Btn("ElmntsNo");
 				Assert.Contains(R.RsrcMngr.rsrcGetMessage("MarkingFigureNotGiven"), msg);
-				Set("MarkingFig", "Circle");
+				Set("MarkingFig", "Circle"); Ed("MarkingFigSize").Focus(); Set("MarkingFigSize", "0.2");
 				foreach(int n in new[] { 3, 2 }) { for(int i = 0; i < n; i++) Points(app, 10 * i, 10); app.Doc.vdDoc.Input.EnqueueEscape(); Btn("ElmntsNo"); }
 				var marks = Figs(app, 3);
 				Assert.Equal(2, marks.Length);
-				Assert.Equal(10, marks[1].GetBoundingBox().Height, 6);	// a 0.1 m circle, in cm
+				Assert.Equal(20, marks[1].GetBoundingBox().Height, 6);	// a 0.2 m circle, in cm
 				Assert.Equal(2, Saved(app, Re.MREId)["MREElmntsNo"]);
 				Re.MREMarkingFig = "Star";
 				Msg(); Btn("ElmntsNo");
@@ -210,6 +210,8 @@ namespace quasaNex.Tests
 				Assert.True(frm.Visible);
 				app.Focus(Bar);
 				Assert.True(frm.Visible && !page.PageVisible && Re.MREId == Bar);
+				Ed("Descr").Focus(); Set("Descr", "typed"); app.TL.Focus(); app.Focus(id);	// a click on another bar
+				Assert.Equal("typed", Saved(app, Bar)["MREDescr"]);
 				Item("bbiDockUndock");
 				Assert.True(!frm.Visible && page.PageVisible);
 				app.Focus(El); app.Focus(id);

@@ -76,9 +76,9 @@ namespace DevExpress.XtraVerticalGrid
 
 		public void UpdateData()
 		{
+			loading = true;
 			if (Sig() != builtSig) Build();
 			ApplyReadOnly();
-			loading = true;
 			foreach (Ed e in Eds) { e.Set(DataHelper.GetValue(selected, e.Row.Properties.FieldName)); e.Dirty = false; }
 			loading = false;
 		}
@@ -138,6 +138,8 @@ namespace DevExpress.XtraVerticalGrid
 				Controls.Add(e.Editor);
 				e.Editor.TextChanged += (s, a) => e.Dirty |= !loading;
 				e.Editor.Enter += (s, a) => RowFocused?.Invoke(r);
+				// An editor leaving the focus (to this or another window) posts its typed value, as the real grid's does.
+				foreach (Control c in e.Editor.Controls.Cast<Control>().Append(e.Editor)) c.LostFocus += (s, a) => { if (e.Dirty && !loading) PostEditor(); };
 				e.Caption.Click += (s, a) => e.Editor.Focus();
 			}
 			builtSig = Sig();
