@@ -1188,8 +1188,8 @@ namespace quasaNex
 				// The background is made 30% lighter, with each channel capped at 230 so text
 				// stays readable. Example: 200 gives 260, capped to 230; 100 gives 130.
 				w = Color.FromArgb(Math.Min(230, (int)Math.Round(w.R * rat)), Math.Min(230, (int)Math.Round(w.G * rat)), Math.Min(230, (int)Math.Round(w.B * rat)));
-				LinearGradientBrush lb = new LinearGradientBrush (e.Bounds, w, w, LinearGradientMode.Horizontal);
-				e.Graphics.FillRectangle(lb, e.Bounds);
+				using (LinearGradientBrush lb = new LinearGradientBrush (e.Bounds, w, w, LinearGradientMode.Horizontal))
+					e.Graphics.FillRectangle(lb, e.Bounds);
 			}
 			
 			if (nodeType == 3)

@@ -330,7 +330,7 @@ namespace quasaNex
       {
         if (string.IsNullOrEmpty(m_GlblRbrElmnt.MREMarkingFig))
           bririzoLib.ilLIB.MsgBoxRsrc("MarkingFigureNotGiven", false);
-        else
+        else if (m_Doc != null)
         {
           double scale = 0, angle = 0;
           vdBlock markBlock = m_Doc.GetBlock4Mark(m_GlblRbrElmnt.Proj, m_GlblRbrElmnt.MREMarkingFig, m_GlblRbrElmnt.MREMarkingFigSize, ref scale, ref angle);
@@ -506,6 +506,8 @@ namespace quasaNex
     //--------------------------------------------------------------------------
     private void ExecOnDrng(RebarsMeasuringMethood rebarsMeasuringMethood)
     {
+      if (m_DrngFuncsRebars == null)
+        return;
       try
       {
         // The grid stays disabled while the user works on the drawing, so its values cannot change
@@ -569,8 +571,8 @@ namespace quasaNex
         // The read-only state is shown by washing the grid with the application background colour
         // at alpha 100, and the description panel is painted to match.
         clr = Color.FromArgb(100, ilLIB.MainFrmIntfc.DefAppearance.BackColor);
-        Brush br = new SolidBrush(clr);
-        e.Graphics.FillRectangle(br, e.ClipRectangle);
+        using (Brush br = new SolidBrush(clr))
+          e.Graphics.FillRectangle(br, e.ClipRectangle);
       }
       else
         clr = Color.White;

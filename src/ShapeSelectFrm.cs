@@ -188,7 +188,7 @@ namespace quasaNex
             xgvLibShapes.ActiveFilterString = @"[InSE] = 1" + (m_SidesNo > 0 ? string.Format(" And [ShpSidesNo] = {0}", m_SidesNo) : "");
 
             if (m_RelatedShapeId != Guid.Empty)
-                xgvLibShapes.FocusedRowHandle = xgvLibShapes.LocateByValue(1, this.gcShpId, m_RelatedShapeId);
+                xgvLibShapes.FocusedRowHandle = xgvLibShapes.LocateByValue(0, this.gcShpId, m_RelatedShapeId);
         }
 
         public ILibShape LibShape
@@ -210,7 +210,10 @@ namespace quasaNex
         private void SelectShape()
         {
             if (m_SelectShapeOnly)
-                DialogResult = DialogResult.OK;
+            {
+                if (LibShape != null)
+                    DialogResult = DialogResult.OK;
+            }
             else
             {
                 if (LibShape == null)

@@ -195,6 +195,14 @@ namespace quasaNex.Tests
 					Assert.Equal(b == "sbOK" ? LBar : Guid.Empty, Saved(app, id)["MRETblLibShapeId"]);
 					app.Focus(id);
 				}
+				app.Focus(El);
+				Points(app, 0, 0, 10, 0, 10, 10, 20, 10, 20, 20, 30, 20);	// five sides: no library shape lists
+				app.Doc.vdDoc.Input.EnqueueEnter();
+				app.Click("bbiDrawingLineRebar");
+				DialogResult res = DialogResult.OK;
+				TestApp.Answer(f => f is ShapeSelectFrm, f => { TestApp.Field<Button>(f, "sbOK").PerformClick(); res = f.DialogResult; TestApp.Field<Button>(f, "sbCancel").PerformClick(); });
+				Item("bbiLinkToLibFig");
+				Assert.Equal(DialogResult.None, res);	// OK on the empty list keeps the picker open
 			}
 		}
 
