@@ -503,6 +503,7 @@ namespace quasaNex
 					case 27:
 						MoveNode(e.Item.Id == 26);
 						break;
+					case 21:
 					case 28:
 						RebuildCodes();
 						break;

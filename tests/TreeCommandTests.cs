@@ -171,6 +171,9 @@ namespace quasaNex.Tests
 				Values("C");
 				Throws<MessageException>(() => app.Click("bbiRebuildCodes"));
 				Equal("C5", Val(app, Bar, "Code"));
+				Values("D1");
+				app.Click("bbiRebuildCodes__Popup");	// the right-click menu's own entry
+				Equal("D1", Val(app, Bar, "Code"));
 			}
 		}
 
