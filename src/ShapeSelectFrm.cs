@@ -209,16 +209,13 @@ namespace quasaNex
 
         private void SelectShape()
         {
+            if (LibShape == null)
+                return;
+
             if (m_SelectShapeOnly)
-            {
-                if (LibShape != null)
-                    DialogResult = DialogResult.OK;
-            }
+                DialogResult = DialogResult.OK;
             else
             {
-                if (LibShape == null)
-                    return;
-
                 // Values are adjusted to the drawing's units before they are shown, and stored
                 // only on OK. Cancelling the parameter dialog also cancels this picker.
                 LibShape.AdjustParamsValues(vdDocumentExt.DrngUnit(m_vdDoc, m_Proj));
